@@ -423,7 +423,7 @@ namespace MD100Manager
         /// </summary>
         private void button5_Click(object sender, EventArgs e)
         {
-            if (this.GetConnectState())
+            if (GetConnectState())
             {
                 if (System.IO.Directory.Exists(this.comboBox1.Text + "\\"))
                 {
@@ -473,7 +473,7 @@ namespace MD100Manager
                                 // Alt is read at this moment, so it has to be held while the
                                 // button is clicked. The Yes path copies TARGET.TXT as it is and
                                 // ignores deletion reservations, split output and options.
-                                if (this.IsConnectMS3690() && Control.ModifierKeys == Keys.Alt)
+                                if (IsConnectMS3690() && Control.ModifierKeys == Keys.Alt)
                                 {
                                     DialogResult dialogResult = CustomMessageBox.Show(this, "読み取りデータを次の情報を無視して出力しますか？\n\n  ・本体で指示したデータの削除予約\n  ・出力形式（※１つのファイルに出力します）\n  ・出力オプション\n", "読み取りデータ出力", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
                                     if (dialogResult == DialogResult.Yes)
@@ -609,6 +609,161 @@ namespace MD100Manager
                 this.numericUpDown5.Text = num.ToString();
                 this.MD100DBMAKEBUN(1);
             }
+        }
+
+        /// <summary>
+        /// CSV読み込み（モード0）、または読み込んで照合DBを作成（変換して保存）
+        /// </summary>
+        private void button29_Click(object sender, EventArgs e)
+        {
+            this.button24_Click_1(sender, e);
+            if (Settings.Default.CSVDBCONVERTMode != 0 && this.button25.Enabled)
+            {
+                this.button25_Click(sender, e);
+            }
+        }
+
+        /// <summary>
+        /// textBox3のCSVをdataGridView3へ読み込む（i_StartLine行目から）
+        /// </summary>
+        private void MD100DBMAKEBUN(int i_StartLine)
+        {
+            System.Text.Encoding encoding = this.rdbShiftJIS.Checked ? System.Text.Encoding.GetEncoding("Shift_JIS") : System.Text.Encoding.UTF8;
+            this.dataGridView3.Rows.Clear();
+            this.dataGridView3.Columns.Clear();
+            try
+            {
+                using (Microsoft.VisualBasic.FileIO.TextFieldParser textFieldParser = new Microsoft.VisualBasic.FileIO.TextFieldParser(this.textBox3.Text, encoding))
+                {
+                    textFieldParser.TextFieldType = Microsoft.VisualBasic.FileIO.FieldType.Delimited;
+                    textFieldParser.SetDelimiters(new string[] { "," });
+                    textFieldParser.TrimWhiteSpace = false;
+                    string[] titles = new string[0];
+                    int line = 0;
+                    while (!textFieldParser.EndOfData)
+                    {
+                        string[] fields = textFieldParser.ReadFields();
+                        line++;
+                        if (line < i_StartLine)
+                        {
+                            continue;
+                        }
+                        // 1行目が項目名のときは列名にする
+                        if (line == i_StartLine && this.checkBox1.Checked)
+                        {
+                            titles = fields;
+                            continue;
+                        }
+                        while (this.dataGridView3.Columns.Count < fields.Length)
+                        {
+                            int col = this.dataGridView3.Columns.Count;
+                            string title = (col < titles.Length) ? titles[col] : (col + 1).ToString();
+                            this.dataGridView3.Columns.Add((col + 1).ToString(), title);
+                            this.dataGridView3.Columns[col].SortMode = DataGridViewColumnSortMode.NotSortable;
+                        }
+                        this.dataGridView3.Rows.Add(fields);
+                    }
+                }
+                this.numericUpDown5.Enabled = true;
+                this.label49.Enabled = true;
+                if (GetConnectState())
+                {
+                    this.button25.Enabled = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                CustomMessageBox.Show(this, "CSVファイルの読み込みに失敗しました。\n\n" + ex.Message, "作成元ファイル指定", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                this.textBox3.Text = "";
+            }
+        }
+
+        /// <summary>
+        /// dataGridView3の行を照合DB（SYS_DB.IDX/SYS_DB.DAT）へ書き出す。
+        /// IDXは1レコード6バイト（DAT内の位置uint32、長さuint16）。
+        /// checkBox3がオンのときはピッキング照合用データ（MATCH.BIN/MATCH.CSV/MTCLSN.DAT）も作成する。
+        /// </summary>
+        private void CSVCONVERTDB()
+        {
+            System.Text.Encoding encoding = this.rdbShiftJIS.Checked ? System.Text.Encoding.GetEncoding("Shift_JIS") : new System.Text.UTF8Encoding(false);
+            try
+            {
+                using (System.IO.FileStream dat = new System.IO.FileStream(this.comboBox1.Text + "SYS_DB.DAT", System.IO.FileMode.Create))
+                {
+                    using (System.IO.FileStream idx = new System.IO.FileStream(this.comboBox1.Text + "SYS_DB.IDX", System.IO.FileMode.Create))
+                    {
+                        foreach (DataGridViewRow row in this.dataGridView3.Rows)
+                        {
+                            System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+                            foreach (DataGridViewCell cell in row.Cells)
+                            {
+                                if (cell.Value == null)
+                                {
+                                    break;
+                                }
+                                list.Add(this.EncloseDoubleQuotesIfNeed(cell.Value.ToString()));
+                            }
+                            byte[] record = encoding.GetBytes(string.Join(",", list.ToArray()) + "\r\n");
+                            idx.Write(BitConverter.GetBytes((uint)dat.Position), 0, 4);
+                            idx.Write(BitConverter.GetBytes((ushort)record.Length), 0, 2);
+                            dat.Write(record, 0, record.Length);
+                        }
+                    }
+                }
+
+                if (this.checkBox3.Checked)
+                {
+                    bool append = this.checkBox2.Checked && this.IsExistMatchDBFiles();
+                    this.HashInit(append);
+                    using (System.IO.FileStream csv = new System.IO.FileStream(this.comboBox1.Text + "MATCH.CSV", append ? System.IO.FileMode.Append : System.IO.FileMode.Create))
+                    {
+                        int column = (int)this.numericUpDown5.Value - 1;
+                        for (int i = 0; i < Form1.GetPickingDataAddNum() && i < this.dataGridView3.Rows.Count; i++)
+                        {
+                            string key = Convert.ToString(this.dataGridView3[column, i].Value);
+                            if (key == "")
+                            {
+                                continue;
+                            }
+                            int position = (int)csv.Position;
+                            byte[] bytes = encoding.GetBytes(key + "\r\n");
+                            csv.Write(bytes, 0, bytes.Length);
+                            int ret = this.HashAdd(key, encoding, position);
+                            if (ret != 0)
+                            {
+                                throw new Exception("ピッキング照合用データを登録できません（" + ret.ToString() + "）");
+                            }
+                        }
+                    }
+                    byte[] node = new byte[MATCH_REC_SIZE];
+                    using (System.IO.FileStream bin = new System.IO.FileStream(this.comboBox1.Text + "MATCH.BIN", System.IO.FileMode.Create))
+                    {
+                        for (int i = 0; i < MAX_MATCH_NODE_NUM; i++)
+                        {
+                            GCHandle gch = GCHandle.Alloc(node, GCHandleType.Pinned);
+                            Marshal.StructureToPtr(Form1.sta_Match_s[i], gch.AddrOfPinnedObject(), false);
+                            gch.Free();
+                            bin.Write(node, 0, node.Length);
+                        }
+                    }
+                    System.IO.File.WriteAllBytes(this.comboBox1.Text + "MTCLSN.DAT", new byte[Form1.i_NextNotUseCollisionNodeNo_s - MAX_MATCH_HASH_NUM]);
+                }
+                CustomMessageBox.Show(this, "照合DBを作成しました。", "照合DB作成", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            }
+            catch (Exception ex)
+            {
+                CustomMessageBox.Show(this, "照合DBの作成に失敗しました。\n\n" + ex.Message, "照合DB作成", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+        }
+
+        private bool IsExistCollationDBFiles()
+        {
+            return System.IO.File.Exists(this.comboBox1.Text + "SYS_DB.IDX") && System.IO.File.Exists(this.comboBox1.Text + "SYS_DB.DAT");
+        }
+
+        private bool IsExistMatchDBFiles()
+        {
+            return System.IO.File.Exists(this.comboBox1.Text + "MATCH.BIN") && System.IO.File.Exists(this.comboBox1.Text + "MATCH.CSV");
         }
 
         /// <summary>

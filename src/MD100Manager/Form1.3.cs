@@ -616,7 +616,7 @@ namespace MD100Manager
                     string toDecIn = null;
                     string gsData2 = null;
 
-                    if (!this.IsConnectMS3690())
+                    if (!IsConnectMS3690())
                     {
                         // Without MS3690 each value takes two characters, padded with '-' when it
                         // has one digit, and the first and third values are stored minus one.
@@ -636,7 +636,7 @@ namespace MD100Manager
                     gsData2 = toDecIn;
 
 
-                    if (!this.IsConnectMS3690())
+                    if (!IsConnectMS3690())
                     {
                         toDecIn = Convert.ToInt32(numericUpDown2.Text).ToString();
                         if (toDecIn.Length < 2)
@@ -651,7 +651,7 @@ namespace MD100Manager
                         gsData2 = gsData2 + toDecIn;
                     }
 
-                    if (!this.IsConnectMS3690())
+                    if (!IsConnectMS3690())
                     {
                         toDecIn = (Convert.ToInt32(numericUpDown3.Text) - 1).ToString();
                         if (toDecIn.Length < 2)
@@ -666,7 +666,7 @@ namespace MD100Manager
                         gsData2 = gsData2 + toDecIn;
                     }
 
-                    if (!this.IsConnectMS3690())
+                    if (!IsConnectMS3690())
                     {
                         toDecIn = Convert.ToInt32(numericUpDown4.Text).ToString();
                         if (toDecIn.Length < 2)

@@ -1359,9 +1359,8 @@ namespace MD100Manager
                         frmPro.Refresh();
 
                         string Temp = System.IO.Path.GetTempPath();
-                        // This is the CSV left by MD100DBconvert; Windows file names ignore case,
-                        // so the upper-case extension names the same file.
-                        string db_csv_name = Temp + "SYS_DB.CSV";
+                        // This is the CSV left by MD100DBconvert.
+                        string db_csv_name = Temp + "SYS_DB.csv";
 
                         // Overwriting was already confirmed in the dialog. The target is deleted,
                         // then copied with overwrite on.

@@ -4,13 +4,9 @@ using System.Data;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using ZXing;
 using System.Management;
 using System.IO;
 using System.Diagnostics;
-using Vibration;
-using Matrix;
-using SQLite;
 
 namespace MD100Manager
 {

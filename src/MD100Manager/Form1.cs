@@ -14,6 +14,72 @@ namespace MD100Manager
 {
     public partial class Form1 : Form
     {
+        //ホットキーID
+        private const int HK_ID_FORMAT_QUICK = 257;
+        private const int HK_ID_FORMAT_FULL = 258;
+        private const int HK_ID_MAKE_BACKUPFILE = 514;
+        private const int WM_HOTKEY = 0x0312;
+
+        //ピッキング照合用データ（ハッシュテーブル）
+        private const int MAX_MATCH_HASH_NUM = 30000;
+        private const int MAX_MATCH_NODE_NUM = 60000;
+        private static readonly int MATCH_REC_SIZE = Marshal.SizeOf(typeof(matchRec));
+        private const int DELETE_ON = 1;
+        private const int CRYPT_E_HASH_VALUE = -1;
+        private const int TBSIMP_E_HASH_TABLE_FULL = -2;
+
+        private const uint UI_CHARENC_UTF8 = 1;
+        private const int MAX_LEN_KEY = 1024;
+        //MYSETUP 1行目のDB関連データ付加の位置
+        private const int HARD_DISK = 12;
+
+        private static bool b_NowConnectState_s = false;
+        private static bool b_MS3690_s = false;
+        private static bool b_MD80xBC_s = false;
+        private static bool b_DispSetting3TabState_s = false;
+        private static bool b_DispPickingTabState_s = false;
+        private static bool b_PickingAppConnect_s = false;
+        private static bool b_AddDbRelDataAppConnect_s = false;
+        private static bool b_NIPPOMachineConnect_s = false;
+        private static bool b_DBEncode_s = false;
+        private static bool b_FormLoadState_s = false;
+        private static int i_DB_Enc_s = 0;
+        private static int i_Reading_Enc_s = 0;
+        private static int i_AddPickingDataNum_s = 0;
+        private static string s_SupportManagerVer_s = "";
+        private static string str_NowScanMode_s = "0";
+        private static matchRec[] sta_Match_s = new matchRec[MAX_MATCH_NODE_NUM];
+        private static int i_NextNotUseCollisionNodeNo_s = MAX_MATCH_HASH_NUM;
+
+        private DriveDetector driveDetector = null;
+        private MyFile myFile = new MyFile();
+
+        [DllImport("user32.dll")]
+        private static extern bool RegisterHotKey(IntPtr hWnd, int id, int modKey, int key);
+        [DllImport("user32.dll")]
+        private static extern bool UnregisterHotKey(IntPtr hWnd, int id);
+        [DllImport("user32.dll")]
+        private static extern IntPtr SendMessage(HandleRef hWnd, int msg, IntPtr wParam, IntPtr lParam);
+
+        public Form1()
+        {
+            InitializeComponent();
+
+            //ドライブ検出（接続時）
+            driveDetector = new DriveDetector(this);
+            driveDetector.DeviceArrived += new DriveDetectorEventHandler(OnDriveArrived);
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            base.WndProc(ref m);
+
+            if (m.Msg == WM_HOTKEY && (int)m.WParam == HK_ID_MAKE_BACKUPFILE)
+            {
+                MakeBackupFile();
+            }
+        }
+
         //バックアップファイル作成
         #region バックアップ作成
 
@@ -115,6 +181,13 @@ namespace MD100Manager
             {
                 InitTray();
             }
+        }
+
+        //ウィンドウを隠しタスクトレイのアイコンを表示（open_EXEで元に戻す）
+        private void InitTray()
+        {
+            this.Visible = false;
+            notifyIcon1.Visible = true;
         }
 
         private void notifyIcon1_MouseDoubleClick(object sender, MouseEventArgs e)//ダブルクリック時
@@ -398,6 +471,21 @@ namespace MD100Manager
             this.open_EXE();
         }
 
+        //接続解除ボタン（日時ファイル作成後にドライブを取り外す）
+        private void button31_Click(object sender, EventArgs e)
+        {
+            MakeDateTimeInfFile();
+
+            if (RemoveDriveByLetter.RemoveDriveTools.RemoveDrive(comboBox1.Text))
+            {
+                CustomMessageBox.Show(this, "接続を解除しました。\n\n本体をPCから取り外すことができます。", "接続解除", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            else
+            {
+                CustomMessageBox.Show(this, "接続解除に失敗しました。\n\n本体を使用しているファイルやフォルダを閉じてから再度実行してください。", "接続解除", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
         //切断解除ボタン
         private void 接続解除ToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -589,7 +677,7 @@ namespace MD100Manager
                 groupBox21.Enabled = false;
                 linkLabel20.Enabled = false;
                 checkBox2.Enabled = true;
-                SetConnectPELBEZOMachine(false);
+                SetConnectNIPPOMachine(false);
 
                 // 1 means no matching device was found, and 0 means one was found. The manual
                 // connect button relies on this.
@@ -861,9 +949,26 @@ namespace MD100Manager
                 groupBox21.Enabled = false;
                 linkLabel20.Enabled = false;
                 checkBox2.Enabled = true;
-                SetConnectPELBEZOMachine(false);
+                SetConnectNIPPOMachine(false);
             }
         }
         #endregion
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct matchRec
+    {
+        public int i_CsvPos;
+        public short sh_DataSize;
+        public byte byte_Top;
+        public byte byte_End;
+        public int i_NextNode;
+        public byte byte_fDelete;
+    }
+
+    public struct stringEnc
+    {
+        public string str;
+        public uint enc;
     }
 }

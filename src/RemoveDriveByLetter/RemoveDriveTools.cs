@@ -337,7 +337,7 @@ namespace RemoveDriveByLetter
 
                 // The device path string starts right after the 4-byte cbSize field. A buffer at
                 // address B therefore holds the path at B + 4.
-                IntPtr pDevicePathName = (IntPtr)((int)interfaceDetailStructPtr + Marshal.SizeOf(typeof(int)));
+                IntPtr pDevicePathName = (IntPtr)((long)interfaceDetailStructPtr + Marshal.SizeOf(typeof(int)));
 
                 // CharSet.Auto on the imports resolves to the Unicode entry points on Windows NT,
                 // so the path is read back as UTF-16 with the same Auto rule.
