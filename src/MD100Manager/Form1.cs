@@ -596,8 +596,6 @@ namespace MD100Manager
 
                         pictureBox1.Cursor = System.Windows.Forms.Cursors.Default;
 
-                        DispSetting3Tab(true);
-
                         if (IsConnectPickingApp() == true)
                         {
                             radioButton29.Enabled = true;
@@ -617,6 +615,9 @@ namespace MD100Manager
 
                         txtsetupread();
                         setupread();
+
+                        // MYSETUPを読んでから転送設定タブの表示を決める
+                        DispSetting3Tab(true);
 
                         // 接続状態に変更
                         SetConnectState(true);

@@ -58,6 +58,11 @@ namespace MD100Manager.Tests
 
         public App(Action<ApplicationSettingsBase> settings = null)
         {
+            // Form1 keeps its state in static fields: each test starts from a new process's state
+            foreach (FieldInfo field in typeof(Form1).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly && field.FieldType.IsValueType) field.SetValue(null, Activator.CreateInstance(field.FieldType));
+            }
             Settings.Reset();
             if (settings != null) settings(Settings);
             Settings.Save();
@@ -121,6 +126,50 @@ namespace MD100Manager.Tests
         {
             answerer.Dispose();
             Form.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The reader stand-in (stubs/device) mounted under /media/reader for the test's life.
+    /// </summary>
+    sealed class Reader : IDisposable
+    {
+        public const string Drive = "/media/reader/";
+        public static readonly string Image = System.IO.Path.Combine(Environment.GetEnvironmentVariable("TMPDIR") ?? "/tmp", "device-reader.img");
+
+        public Reader(string model = "new")
+        {
+            Script("mount.sh", model);
+        }
+
+        public static bool Mounted
+        {
+            get { return System.IO.File.ReadAllText("/proc/mounts").Contains(" " + Drive.TrimEnd('/') + " "); }
+        }
+
+        public static void Script(string name, string args = "")
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!System.IO.File.Exists(System.IO.Path.Combine(dir, "stubs/device/mount.sh"))) dir = System.IO.Path.GetDirectoryName(dir.TrimEnd('/'));
+            Run("bash", System.IO.Path.Combine(dir, "stubs/device", name) + " " + args);
+        }
+
+        public static string Run(string file, string args)
+        {
+            var info = new System.Diagnostics.ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            info.EnvironmentVariables["MTOOLS_SKIP_CHECK"] = "1";
+            using (var process = System.Diagnostics.Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0) throw new Exception(file + " " + args + ": " + output);
+                return output;
+            }
+        }
+
+        public void Dispose()
+        {
+            Script("unmount.sh");
         }
     }
 }
