@@ -134,7 +134,7 @@ namespace MD100Manager.Tests
     /// </summary>
     sealed class Reader : IDisposable
     {
-        public const string Drive = "/media/reader/";
+        public static readonly string Drive = (Environment.GetEnvironmentVariable("REMOVABLE_MEDIA_ROOT") ?? "/media").TrimEnd('/') + "/reader/";
         public static readonly string Image = System.IO.Path.Combine(Environment.GetEnvironmentVariable("TMPDIR") ?? "/tmp", "device-reader.img");
 
         public Reader(string model = "new")
