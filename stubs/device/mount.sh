@@ -1,15 +1,17 @@
 #!/bin/bash
 # Stand-in for the handheld reader plugged into the PC, which shows up as a small removable
-# drive: makes a 100 MB FAT image, puts a sample of the reader's files on it (sample/) and mounts
-# it read-write with fusefat at <media root>/<name> (media root: /media, or REMOVABLE_MEDIA_ROOT).
-# Usage: mount.sh [new|old] [name]   (defaults: new reader). Prints the mount point.
-# Needs root (or fuse rights), dosfstools, mtools, fusefat. Undo with unmount.sh [name].
+# drive: makes a 100 MB exFAT image (case-insensitive like the reader's FAT), puts a sample of the
+# reader's files on it (sample/) and mounts it read-write with exfat-fuse on a loop device at
+# <media root>/<name> (media root: /media, or REMOVABLE_MEDIA_ROOT).
+# Usage: mount.sh [new|old|again] [name]   (defaults: new reader); "again" plugs the last image
+# of that name back in as it was left. Prints the mount point.
+# Needs root, exfatprogs, exfat-fuse and a free loop device. Undo with unmount.sh [name].
 set -euo pipefail
 export LC_ALL=C  # byte lengths below
 
 model=${1:-new}
 name=${2:-reader}
-case $model in new|old) ;; *) echo "usage: $0 [new|old] [name]" >&2; exit 2 ;; esac
+case $model in new|old|again) ;; *) echo "usage: $0 [new|old|again] [name]" >&2; exit 2 ;; esac
 
 sample=$(cd "$(dirname "$0")/sample" && pwd)
 root=${REMOVABLE_MEDIA_ROOT:-/media}
@@ -35,23 +37,30 @@ index() {
 
 work=$(mktemp -d)
 trap 'rm -rf "$work"' EXIT
-cp "$sample/MYSETUP.txt" "$sample/$model"/* "$work/"
-if [ "$model" = new ]; then
-    index "$work/TARGET.TXT" > "$work/TARGET.BIN"
-else
-    index "$work/DELETE.DAT" > "$work/DELETE.IDX"
+if [ "$model" != again ]; then
+    cp "$sample/MYSETUP.txt" "$sample/$model"/* "$work/"
+    if [ "$model" = new ]; then
+        index "$work/TARGET.TXT" > "$work/TARGET.BIN"
+    else
+        index "$work/DELETE.DAT" > "$work/DELETE.IDX"
+    fi
+    rm -f "$image"
+    truncate -s 99999744 "$image"
+    mkfs.exfat "$image" > /dev/null
 fi
 
-rm -f "$image"
-truncate -s 100000000 "$image"
-mkfs.vfat "$image" > /dev/null
-MTOOLS_SKIP_CHECK=1 mcopy -i "$image" "$work"/* ::/
-
 mkdir -p "$mountpoint"
-# fusefat reports the FAT layout on stderr: show it only when the mount fails
-if ! fusefat -o rw+ "$image" "$mountpoint" 2> "$work/fusefat.log"; then
-    cat "$work/fusefat.log" >&2
+loop=$(losetup -f --show "$image")
+# exfat-fuse reports its version on stderr: show it only when the mount fails
+if ! mount.exfat-fuse "$loop" "$mountpoint" 2> "$work/mount.log"; then
+    cat "$work/mount.log" >&2
+    losetup -d "$loop"
     rmdir "$mountpoint" 2> /dev/null || true
     exit 1
+fi
+# detached by the kernel once the drive is unmounted
+losetup -d "$loop"
+if [ "$model" != again ]; then
+    cp "$work"/* "$mountpoint/"
 fi
 echo "$mountpoint"

@@ -9,7 +9,7 @@ root=${REMOVABLE_MEDIA_ROOT:-/media}
 mountpoint=${root%/}/$name
 
 if mountpoint -q "$mountpoint"; then
-    fusermount -u "$mountpoint"
+    umount "$mountpoint"
 fi
 if [ -d "$mountpoint" ]; then
     rmdir "$mountpoint"

@@ -135,7 +135,6 @@ namespace MD100Manager.Tests
     sealed class Reader : IDisposable
     {
         public static readonly string Drive = (Environment.GetEnvironmentVariable("REMOVABLE_MEDIA_ROOT") ?? "/media").TrimEnd('/') + "/reader/";
-        public static readonly string Image = System.IO.Path.Combine(Environment.GetEnvironmentVariable("TMPDIR") ?? "/tmp", "device-reader.img");
 
         public Reader(string model = "new")
         {
@@ -157,7 +156,6 @@ namespace MD100Manager.Tests
         public static string Run(string file, string args)
         {
             var info = new System.Diagnostics.ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            info.EnvironmentVariables["MTOOLS_SKIP_CHECK"] = "1";
             using (var process = System.Diagnostics.Process.Start(info))
             {
                 string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();

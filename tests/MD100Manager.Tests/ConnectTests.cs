@@ -37,7 +37,10 @@ namespace MD100Manager.Tests
                     Assert.Contains(app.Messages, m => m.Contains("接続を解除しました"));
                     Assert.False(Reader.Mounted);
                     Assert.True(App.Pump(() => app.Get<Label>("label2").Text == "未接続..."));
-                    Reader.Run("mdir", "-i " + Reader.Image + " ::DATETIME.TXT");
+                    using (new Reader("again"))
+                    {
+                        Assert.True(System.IO.File.Exists(Reader.Drive + "DATETIME.TXT"));
+                    }
                 }
             });
         }
