@@ -183,9 +183,7 @@ namespace MD100Manager.Tests
                     Assert.Equal("照合DBを作成しました。", Build(app, Csv("utf8.csv", Fruit, new UTF8Encoding(false))));
                     Assert.Contains("読み取りの文字エンコード「Shift-JIS」と異なる", app.Messages[app.Messages.Count - 2]);
                     Assert.Equal("1", File.ReadAllText(Reader.Drive + "DBENC.TXT"));
-                    // MYSETUP.TXT is rebuilt in the temp folder, then copied onto the reader (which
-                    // fails on the stand-in: fusefat has no chmod, and File.Copy sets the mode)
-                    Assert.Equal("01", File.ReadAllLines(Path.GetTempPath() + "MYSETUP.TXT")[8]);
+                    Assert.Equal("01", File.ReadAllLines(Reader.Drive + "MYSETUP.TXT")[8]);
                     app.Press("button34_Click");
                     Assert.Equal("A001,みかん,大|B002,りんご", Grid(app, "dataGridView5"));
                     Assert.Equal("照合DBの内容（UTF-8）", app.Get<GroupBox>("groupBox9").Text);
@@ -209,18 +207,23 @@ namespace MD100Manager.Tests
             Ui.Run(() =>
             {
                 using (new Reader())
-                using (App app = new App())
                 {
-                    // checkBox3 stays off: fusefat refuses a write that starts at the end of an
-                    // existing file, so MATCH.CSV cannot be appended to on the stand-in (the
-                    // table's append is checked in HashTableChains...)
-                    Build(app, Csv("old.csv", Fruit));
-                    app.Get<CheckBox>("checkBox2").Checked = true;
-                    Assert.Equal("照合DBを作成しました。", Build(app, Csv("add.csv", "code,name\r\nC003,ぶどう\r\n")));
-                    Assert.StartsWith("既存照合DBに追加登録をします。", app.Messages[app.Messages.Count - 2]);
-                    Assert.Equal("C003,ぶどう", Grid(app, "dataGridView3"));
-                    app.Press("button34_Click");
-                    Assert.Equal("A001,みかん,大|B002,りんご|C003,ぶどう", Grid(app, "dataGridView5"));
+                    using (App app = new App())
+                    {
+                        app.Get<CheckBox>("checkBox3").Checked = true;
+                        Build(app, Csv("old.csv", Fruit));
+                        app.Get<CheckBox>("checkBox2").Checked = true;
+                        Assert.Equal("照合DBを作成しました。", Build(app, Csv("add.csv", "code,name\r\nC003,ぶどう\r\n")));
+                        Assert.StartsWith("既存照合DBに追加登録をします。", app.Messages[app.Messages.Count - 2]);
+                        Assert.Equal("C003,ぶどう", Grid(app, "dataGridView3"));
+                        app.Press("button34_Click");
+                        Assert.Equal("A001,みかん,大|B002,りんご|C003,ぶどう", Grid(app, "dataGridView5"));
+                    }
+                    using (App app = new App())
+                    {
+                        app.Press("button11_Click");
+                        Assert.Equal("A001|B002|C003", Grid(app, "dataGridView6"));
+                    }
                 }
             });
         }
