@@ -81,7 +81,8 @@ namespace MD100Manager.Tests
                 if (!box.Visible || box.DialogResult != DialogResult.None) continue;
                 Messages.Add(string.Join("\n", All(box).OfType<Label>().Select(l => l.Text)));
                 List<Button> buttons = All(box).OfType<Button>().ToList();
-                Button button = Answers.Count > 0 ? buttons.First(b => b.DialogResult == Answers.Dequeue()) : buttons[0];
+                DialogResult answer = Answers.Count > 0 ? Answers.Dequeue() : buttons[0].DialogResult;
+                Button button = buttons.First(b => b.DialogResult == answer);
                 button.PerformClick();
             }
         }
