@@ -40,6 +40,7 @@ namespace MD100Manager
 
             FlowLayoutPanel panel = new FlowLayoutPanel();
             panel.AutoSize = true;
+            panel.WrapContents = false;
             panel.Anchor = AnchorStyles.Right;
             foreach (DialogResult result in GetResults(buttons))
             {
