@@ -91,9 +91,9 @@ namespace MD100Manager
                     deletefile[0] = stDt;
                     csvout1 = deletefile[0].Split(',');
                     // The field count is the number of commas plus one, so "3,7,9" has two commas
-                    // and gives 3.
+                    // and gives 3, and a single "2" gives 1.
                     deletecount = CountChar(deletefile[0], ',');
-                    if (deletecount > 0) deletecount++;
+                    deletecount++;
                 }
             }
             else
