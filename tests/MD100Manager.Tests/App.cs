@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration;
 using System.Linq;
 using System.Reflection;
@@ -63,7 +64,8 @@ namespace MD100Manager.Tests
             {
                 if (!field.IsLiteral && !field.IsInitOnly && field.FieldType.IsValueType) field.SetValue(null, Activator.CreateInstance(field.FieldType));
             }
-            Settings.Reset();
+            // Mono's Reset reloads the saved values: put each setting back to its default
+            foreach (SettingsProperty p in Settings.Properties) Settings[p.Name] = TypeDescriptor.GetConverter(p.PropertyType).ConvertFromInvariantString((string)p.DefaultValue);
             if (settings != null) settings(Settings);
             Settings.Save();
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
@@ -81,7 +83,8 @@ namespace MD100Manager.Tests
                 if (!box.Visible || box.DialogResult != DialogResult.None) continue;
                 Messages.Add(string.Join("\n", All(box).OfType<Label>().Select(l => l.Text)));
                 List<Button> buttons = All(box).OfType<Button>().ToList();
-                Button button = Answers.Count > 0 ? buttons.First(b => b.DialogResult == Answers.Dequeue()) : buttons[0];
+                DialogResult answer = Answers.Count > 0 ? Answers.Dequeue() : DialogResult.None;
+                Button button = answer != DialogResult.None ? buttons.First(b => b.DialogResult == answer) : buttons[0];
                 button.PerformClick();
             }
         }
