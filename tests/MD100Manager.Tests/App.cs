@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration;
 using System.Linq;
 using System.Reflection;
@@ -63,7 +64,8 @@ namespace MD100Manager.Tests
             {
                 if (!field.IsLiteral && !field.IsInitOnly && field.FieldType.IsValueType) field.SetValue(null, Activator.CreateInstance(field.FieldType));
             }
-            Settings.Reset();
+            // Mono's Reset reloads the saved values: put each setting back to its default
+            foreach (SettingsProperty p in Settings.Properties) Settings[p.Name] = TypeDescriptor.GetConverter(p.PropertyType).ConvertFromInvariantString((string)p.DefaultValue);
             if (settings != null) settings(Settings);
             Settings.Save();
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
