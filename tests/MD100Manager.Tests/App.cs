@@ -98,6 +98,30 @@ namespace MD100Manager.Tests
             }
         }
 
+        /// <summary>Runs act once on the first visible form match picks (a modal dialog the next call opens).</summary>
+        public static void OnDialog(Func<Form, bool> match, Action<Form> act)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
+                if (form == null) return;
+                timer.Dispose();
+                act(form);
+            };
+            timer.Start();
+        }
+
+        /// <summary>Mono's managed file dialog: types the path as the file name and accepts, as a user would.</summary>
+        public static void AnswerFileDialog(string path)
+        {
+            OnDialog(f => f.GetType().Name == "DialogForm", f =>
+            {
+                All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                ((Button)f.AcceptButton).PerformClick();
+            });
+        }
+
         public T Get<T>(string name)
         {
             return (T)typeof(Form1).GetField(name, Any).GetValue(Form);

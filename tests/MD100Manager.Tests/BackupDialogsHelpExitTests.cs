@@ -17,20 +17,6 @@ namespace MD100Manager.Tests
             return (T)owner.GetType().GetField(name, Any).GetValue(owner);
         }
 
-        /// <summary>Runs act on the first visible T (a modal dialog the next call opens).</summary>
-        static void OnDialog<T>(Action<T> act) where T : Form
-        {
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (form == null) return;
-                timer.Dispose();
-                act(form);
-            };
-            timer.Start();
-        }
-
         /// <summary>The hotkey as Windows delivers it: WM_HOTKEY with the backup id to the window.</summary>
         static void SendBackupHotkey(App app)
         {
@@ -87,12 +73,12 @@ namespace MD100Manager.Tests
                 using (App app = new App())
                 {
                     bool form2Shown = false;
-                    OnDialog<Form2>(f => { form2Shown = true; Field<Button>(f, "btnClose").PerformClick(); });
+                    App.OnDialog(f => f is Form2, f => { form2Shown = true; Field<Button>(f, "btnClose").PerformClick(); });
                     app.Press("button6_Click_1");
                     Assert.True(form2Shown);
 
                     bool shown = false;
-                    OnDialog<Form3>(f =>
+                    App.OnDialog(f => f is Form3, f =>
                     {
                         shown = Field<RadioButton>(f, "rdbReadMode").Checked;
                         Field<RadioButton>(f, "rdbCollationMode").Checked = true;
@@ -115,7 +101,7 @@ namespace MD100Manager.Tests
                         Assert.True(Field<RadioButton>(next, "rdBtnファイル別").Enabled);
 
                         // the menu opens the same dialog with the saved choices; Cancel keeps them
-                        OnDialog<Form3>(f =>
+                        App.OnDialog(f => f is Form3, f =>
                         {
                             shown = Field<RadioButton>(f, "rdbCollationMode").Checked && Field<CheckBox>(f, "chkDeleteCsv").Checked;
                             Field<CheckBox>(f, "chkDeleteCsv").Checked = false;
@@ -173,7 +159,7 @@ namespace MD100Manager.Tests
                     // version: this program's and the manager version the reader reports (MYSETUP line 8)
                     string version = null;
                     bool fits = false;
-                    OnDialog<Form6>(f =>
+                    App.OnDialog(f => f is Form6, f =>
                     {
                         Label soft = Field<Label>(f, "lblSoftVer");
                         version = soft.Text + Field<Label>(f, "lblManagerVer").Text;

@@ -14,36 +14,6 @@ namespace MD100Manager.Tests
         static readonly Encoding Sjis = Encoding.GetEncoding("Shift_JIS");
         const string Fruit = "code,name\r\nB002,りんご\r\nA001,\"みかん,大\"\r\n";
 
-        /// <summary>Answers, while alive, every dialog form <paramref name="match"/> picks.</summary>
-        sealed class Dialog : IDisposable
-        {
-            readonly Timer timer = new Timer { Interval = 50 };
-
-            public Dialog(Func<Form, bool> match, Action<Form> answer)
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && match(f)).ToList()) answer(form);
-                };
-                timer.Start();
-            }
-
-            /// <summary>Mono's managed file dialog: types the path as the file name and accepts.</summary>
-            public static Dialog File(string path)
-            {
-                return new Dialog(f => f.GetType().Name == "DialogForm", f =>
-                {
-                    App.All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-                    ((Button)f.AcceptButton).PerformClick();
-                });
-            }
-
-            public void Dispose()
-            {
-                timer.Dispose();
-            }
-        }
-
         static string Temp(string name)
         {
             string path = Path.Combine(Path.GetTempPath(), name);
@@ -62,7 +32,8 @@ namespace MD100Manager.Tests
         static void Load(App app, string csv)
         {
             app.Get<CheckBox>("checkBox1").Checked = true;
-            using (Dialog.File(csv)) app.Press("button24_Click_1");
+            App.AnswerFileDialog(csv);
+            app.Press("button24_Click_1");
         }
 
         static string Grid(App app, string name)
@@ -157,7 +128,8 @@ namespace MD100Manager.Tests
                     Assert.Equal("照合DBの内容（Shift-JIS）", app.Get<GroupBox>("groupBox9").Text);
 
                     string export = Temp("export.csv");
-                    using (Dialog.File(export)) app.Press("button35_Click");
+                    App.AnswerFileDialog(export);
+                    app.Press("button35_Click");
                     Assert.Equal("出力が完了しました。", app.Messages.Last());
                     Assert.Equal("1,2\r\nB002,りんご\r\nA001,\"みかん,大\"\r\n", File.ReadAllText(export, Sjis));
 
@@ -238,21 +210,20 @@ namespace MD100Manager.Tests
                 {
                     app.Get<TabControl>("tabControl1").SelectedTab = app.Get<TabPage>("tabPage4");
                     Assert.True(app.Get<GroupBox>("groupBox6").Visible);
-                    using (new Dialog(f => f is Form4, f =>
+                    App.OnDialog(f => f is Form4, f =>
                     {
                         App.All(f).OfType<RadioButton>().Single(r => r.Name == "rdbConvertSave").Checked = true;
                         App.All(f).OfType<NumericUpDown>().Single().Value = 2;
                         App.All(f).OfType<Button>().Single(b => b.DialogResult == DialogResult.OK).PerformClick();
-                    }))
-                    {
-                        app.Press("button28_Click");
-                    }
+                    });
+                    app.Press("button28_Click");
                     Assert.Equal("変換して保存", app.Get<Button>("button29").Text);
                     Assert.False(app.Get<GroupBox>("groupBox6").Visible);
                     Assert.Equal("2", app.Get<NumericUpDown>("numericUpDown5").Text);
 
                     app.Get<CheckBox>("checkBox1").Checked = true;
-                    using (Dialog.File(Csv("convert.csv", Fruit))) app.Press("button29_Click");
+                    App.AnswerFileDialog(Csv("convert.csv", Fruit));
+                    app.Press("button29_Click");
                     Assert.Equal("照合DBを作成しました。", app.Messages.Last());
                     app.Press("button34_Click");
                     Assert.Equal("A001,みかん,大|B002,りんご", Grid(app, "dataGridView5"));
@@ -295,7 +266,8 @@ namespace MD100Manager.Tests
                         Assert.Equal("5,1|A001,2|K,1|りんご,1", Grid(app, "dataGridView6"));
 
                         string saved = Temp("picking.csv");
-                        using (Dialog.File(saved)) app.Press("button12_Click");
+                        App.AnswerFileDialog(saved);
+                        app.Press("button12_Click");
                         Assert.Equal("5,1\r\nA001,2\r\nK,1\r\nりんご,1\r\n", File.ReadAllText(saved, Sjis));
 
                         app.Get<CheckBox>("checkBox3").Checked = true;

@@ -171,31 +171,15 @@ namespace MD100Manager.Tests
                 using (App app = Start())
                 {
                     string chosen = Path.Combine(Out, "Chosen.csv");
-                    AnswerFileDialog(chosen);
+                    App.AnswerFileDialog(chosen);
                     app.Press("button2_Click");
                     Assert.Equal(chosen, app.Get<TextBox>("textBox1").Text);
 
-                    AnswerFileDialog("MYSETUP.txt");
+                    App.AnswerFileDialog("MYSETUP.txt");
                     app.Press("button3_Click");
                     Assert.Equal("MYSETUP.txt", app.Get<TextBox>("textBox2").Text);
                 }
             });
-        }
-
-        // Mono's file dialogs are managed forms: type the name and accept, as a user would.
-        static void AnswerFileDialog(string name)
-        {
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm");
-                if (dialog == null) return;
-                timer.Dispose();
-                ComboBox nameBox = App.All(dialog).OfType<ComboBox>().Single(c => c.Text == "DATA.csv" || c.Text == "TARGET.TXT");
-                nameBox.Text = name;
-                ((Button)dialog.AcceptButton).PerformClick();
-            };
-            timer.Start();
         }
 
         [Fact]
