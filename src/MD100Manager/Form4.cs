@@ -26,16 +26,7 @@ namespace MD100Manager
                 this.rdbConvertSave.Checked = true;
             }
 
-            int column = Properties.Settings.Default.readcsvretu;
-            if (column < (int)this.numKeyColumn.Minimum)
-            {
-                column = (int)this.numKeyColumn.Minimum;
-            }
-            else if (column > (int)this.numKeyColumn.Maximum)
-            {
-                column = (int)this.numKeyColumn.Maximum;
-            }
-            this.numKeyColumn.Value = column;
+            this.numKeyColumn.Value = Properties.Settings.Default.readcsvretu;
         }
 
         private void btnOK_Click(object sender, EventArgs e)

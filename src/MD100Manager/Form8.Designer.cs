@@ -51,7 +51,6 @@ namespace MD100Manager
             this.listBox1.Name = "listBox1";
             this.listBox1.Size = new System.Drawing.Size(276, 124);
             this.listBox1.TabIndex = 1;
-            this.listBox1.DoubleClick += new System.EventHandler(this.listBox1_DoubleClick);
             // 
             // btnOK
             // 

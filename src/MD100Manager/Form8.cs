@@ -17,24 +17,9 @@ namespace MD100Manager
 
         private void Form8_Load(object sender, EventArgs e)
         {
-            this.listBox1.Items.Clear();
             foreach (DriveInfo drive in DriveInfo.GetDrives())
             {
                 this.listBox1.Items.Add(drive.Name);
-            }
-
-            // 前回保存したドライブが一覧にあれば選択しておく（"0" は未選択）。
-            string saved = Properties.Settings.Default.Drive;
-            if (!string.IsNullOrEmpty(saved) && saved != "0")
-            {
-                for (int i = 0; i < this.listBox1.Items.Count; i++)
-                {
-                    if (AddSeparator((string)this.listBox1.Items[i]) == AddSeparator(saved))
-                    {
-                        this.listBox1.SelectedIndex = i;
-                        break;
-                    }
-                }
             }
         }
 
@@ -51,14 +36,6 @@ namespace MD100Manager
             Properties.Settings.Default.Drive = AddSeparator((string)this.listBox1.SelectedItem);
             Properties.Settings.Default.Save();
             this.DialogResult = DialogResult.OK;
-        }
-
-        private void listBox1_DoubleClick(object sender, EventArgs e)
-        {
-            if (this.listBox1.SelectedIndex >= 0)
-            {
-                this.btnOK.PerformClick();
-            }
         }
 
         /// <summary>
