@@ -573,7 +573,7 @@ namespace MD100Manager
                 int num = 1;
                 Settings.Default["readcsvretu"] = num;
                 Settings.Default.Save();
-                this.numericUpDown5.Text = num.ToString();
+                this.numericUpDown5.Value = num;
                 return;
             }
             CustomMessageBox.Show(this, "CSVファイルを指定してください。", "作成元ファイル指定", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -606,7 +606,7 @@ namespace MD100Manager
                 int num = 1;
                 Settings.Default["readcsvretu"] = num;
                 Settings.Default.Save();
-                this.numericUpDown5.Text = num.ToString();
+                this.numericUpDown5.Value = num;
                 this.MD100DBMAKEBUN(1);
             }
         }
@@ -616,10 +616,18 @@ namespace MD100Manager
         /// </summary>
         private void button29_Click(object sender, EventArgs e)
         {
+            // 変換して保存ではキー列のボックスが隠れているので、変換設定のキー列を使う
+            int column = Settings.Default.readcsvretu;
             this.button24_Click_1(sender, e);
-            if (Settings.Default.CSVDBCONVERTMode != 0 && this.button25.Enabled)
+            if (Settings.Default.CSVDBCONVERTMode != 0)
             {
-                this.button25_Click(sender, e);
+                Settings.Default["readcsvretu"] = column;
+                Settings.Default.Save();
+                this.numericUpDown5.Value = column;
+                if (this.button25.Enabled)
+                {
+                    this.button25_Click(sender, e);
+                }
             }
         }
 
@@ -715,12 +723,16 @@ namespace MD100Manager
                 {
                     bool append = this.checkBox2.Checked && this.IsExistMatchDBFiles();
                     this.HashInit(append);
+                    int column = (int)this.numericUpDown5.Value - 1;
+                    System.Collections.Generic.List<string> keys = new System.Collections.Generic.List<string>();
+                    for (int i = 0; i < Form1.GetPickingDataAddNum() && i < this.dataGridView3.Rows.Count; i++)
+                    {
+                        keys.Add(Convert.ToString(this.dataGridView3[column, i].Value));
+                    }
                     using (System.IO.FileStream csv = new System.IO.FileStream(this.comboBox1.Text + "MATCH.CSV", append ? System.IO.FileMode.Append : System.IO.FileMode.Create))
                     {
-                        int column = (int)this.numericUpDown5.Value - 1;
-                        for (int i = 0; i < Form1.GetPickingDataAddNum() && i < this.dataGridView3.Rows.Count; i++)
+                        foreach (string key in keys)
                         {
-                            string key = Convert.ToString(this.dataGridView3[column, i].Value);
                             if (key == "")
                             {
                                 continue;

@@ -1023,7 +1023,7 @@ namespace MD100Manager
                 button29.Text = "変換して保存";
             }
             i = MD100Manager.Properties.Settings.Default.readcsvretu;
-            numericUpDown5.Text = i.ToString();
+            numericUpDown5.Value = i;
 
         }
 

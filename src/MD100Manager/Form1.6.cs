@@ -623,7 +623,7 @@ namespace MD100Manager
                 // Clearing the DB path resets the column setting to 1 and saves it.
                 Settings.Default["readcsvretu"] = d_i;
                 Settings.Default.Save();
-                numericUpDown5.Text = d_i.ToString();
+                numericUpDown5.Value = d_i;
             }
         }
 

@@ -415,7 +415,7 @@ namespace MD100Manager
                 int sn_gyou = 1;
                 Properties.Settings.Default["readcsvretu"] = sn_gyou;
                 Properties.Settings.Default.Save();
-                numericUpDown5.Text = sn_gyou.ToString();//CSVの読込ボックスに戻し値を記入
+                numericUpDown5.Value = sn_gyou;//CSVの読込ボックスに戻し値を記入
                 comboBox2.SelectedIndex = Properties.Settings.Default.MD100Mode;//CSV読込方法初期化
 
                 chkBox日時合わせ.Checked = false;//コンテナの内容を読み込むときにPCのシステム時間日時合わせ初期化

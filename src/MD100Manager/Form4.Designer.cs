@@ -97,7 +97,6 @@ namespace MD100Manager
             this.numKeyColumn.Name = "numKeyColumn";
             this.numKeyColumn.Size = new System.Drawing.Size(60, 19);
             this.numKeyColumn.TabIndex = 2;
-            this.numKeyColumn.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.numKeyColumn.Value = new decimal(new int[] {
             1,
             0,

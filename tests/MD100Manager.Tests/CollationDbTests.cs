@@ -222,9 +222,11 @@ namespace MD100Manager.Tests
                     Assert.Equal("2", app.Get<NumericUpDown>("numericUpDown5").Text);
 
                     app.Get<CheckBox>("checkBox1").Checked = true;
+                    app.Get<CheckBox>("checkBox3").Checked = true;
                     App.AnswerFileDialog(Csv("convert.csv", Fruit));
                     app.Press("button29_Click");
                     Assert.Equal("照合DBを作成しました。", app.Messages.Last());
+                    Assert.Equal("りんご\r\nみかん,大\r\n", File.ReadAllText(Reader.Drive + "MATCH.CSV", Sjis));
                     app.Press("button34_Click");
                     Assert.Equal("A001,みかん,大|B002,りんご", Grid(app, "dataGridView5"));
                 }
@@ -270,7 +272,17 @@ namespace MD100Manager.Tests
                         app.Press("button12_Click");
                         Assert.Equal("5,1\r\nA001,2\r\nK,1\r\nりんご,1\r\n", File.ReadAllText(saved, Sjis));
 
+                        // a key column typed past the CSV's columns fails and leaves the picking data as it was;
+                        // the next load goes back to column 1
+                        byte[] csv = File.ReadAllBytes(Reader.Drive + "MATCH.CSV"), bin = File.ReadAllBytes(Reader.Drive + "MATCH.BIN");
                         app.Get<CheckBox>("checkBox3").Checked = true;
+                        Load(app, Csv("keys.csv", "key,name\r\nB002,x\r\n"));
+                        app.Get<NumericUpDown>("numericUpDown5").Text = "3";
+                        app.Press("button25_Click");
+                        Assert.StartsWith("照合DBの作成に失敗しました。", app.Messages.Last());
+                        Assert.Equal(csv, File.ReadAllBytes(Reader.Drive + "MATCH.CSV"));
+                        Assert.Equal(bin, File.ReadAllBytes(Reader.Drive + "MATCH.BIN"));
+
                         Build(app, Csv("nokeys.csv", "key,name\r\n,x\r\n"));
                         app.Press("button11_Click");
                         Assert.Equal("取り込み対象データが存在しませんでした。", app.Messages.Last());
