@@ -1651,6 +1651,7 @@ namespace MD100Manager
 			"読み取りモード",
 			"照合モード"});
 			this.comboBox2.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.comboBox2.Enabled = false;
 			this.comboBox2.Location = new System.Drawing.Point(12, 20);
 			this.comboBox2.Name = "comboBox2";
 			this.comboBox2.Size = new System.Drawing.Size(180, 20);

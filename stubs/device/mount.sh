@@ -60,6 +60,7 @@ if ! mount.exfat-fuse "$loop" "$mountpoint" 2> "$work/mount.log"; then
 fi
 # detached by the kernel once the drive is unmounted
 losetup -d "$loop"
+rm "$work/mount.log"  # not one of the reader's files
 if [ "$model" != again ]; then
     cp "$work"/* "$mountpoint/"
 fi

@@ -4,8 +4,8 @@
    below the media root (media.h); a disk's device path is "\\?\<mount point>" (UTF-8, as Mono
    reads CharSet.Auto here), which the kernel32 stand-in opens. Each mount point keeps one device
    instance for the life of the process; its parent (the device that is ejected) is instance +
-   PARENT_OFFSET. Ejecting unmounts the mount point. Failing calls set errno to the Win32 error
-   code, which Mono keeps as the last error. */
+   PARENT_OFFSET. Ejecting unmounts the mount point and removes its folder, so the drive is gone.
+   Failing calls set errno to the Win32 error code, which Mono keeps as the last error. */
 #include "media.h"
 
 #include <errno.h>
@@ -15,6 +15,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/wait.h>
+#include <unistd.h>
 
 extern char **environ;
 
@@ -214,6 +215,7 @@ int CM_Request_Device_Eject(int devInst, int *vetoType, char *vetoName, int name
             snprintf(vetoName, (size_t)nameLength, "%s", mountPoint);
         return CR_REMOVE_VETOED;
     }
+    rmdir(mountPoint);
     if (vetoType)
         *vetoType = 0;
     return CR_SUCCESS;

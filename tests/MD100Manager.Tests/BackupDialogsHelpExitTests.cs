@@ -54,7 +54,13 @@ namespace MD100Manager.Tests
                             string bytes = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(zip));
                             Assert.StartsWith("PK", bytes);
                             Assert.Contains("MYSETUP.TXT", bytes.ToUpperInvariant());
+                            Assert.DoesNotContain("mount.log", bytes);
                             File.Delete(zip);
+
+                            // once ejected, the drive is gone and so is the backup
+                            app.Press("button31_Click");
+                            SendBackupHotkey(app);
+                            Assert.Equal("バックアップファイルの作成に失敗しました。", app.Messages.Last());
                         }
                     }
                 });

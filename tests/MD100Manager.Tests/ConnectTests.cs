@@ -36,6 +36,8 @@ namespace MD100Manager.Tests
                     app.Press("button31_Click");
                     Assert.Contains(app.Messages, m => m.Contains("接続を解除しました"));
                     Assert.False(Reader.Mounted);
+                    // as an ejected drive's letter, the mount folder is gone
+                    Assert.False(System.IO.Directory.Exists(Reader.Drive));
                     Assert.True(App.Pump(() => app.Get<Label>("label2").Text == "未接続..."));
                     using (new Reader("again"))
                     {
