@@ -53,12 +53,14 @@ namespace MD100Manager
                 int num2 = 0;
                 text2 = this.comboBox1.Text + "DELETE.IDX";
                 text3 = this.comboBox1.Text + "DELETE.DAT";
-                string currentDirectory = Environment.CurrentDirectory;
+                string currentDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 str = tempPath + "DELETE.IDX";
                 str2 = tempPath + "DELETE.DAT";
-                // The previous DELETE.csv is removed first, so the read below and the _ERR.csv
-                // move only ever see what MS3_DB.exe wrote on this run.
+                // The previous DELETE.csv and the temp copies are removed first, so the read below
+                // and the _ERR.csv move only ever see what MS3_DB.exe wrote from this reader's files.
                 System.IO.File.Delete(tempPath + "DELETE.csv");
+                System.IO.File.Delete(str);
+                System.IO.File.Delete(str2);
                 try
                 {
                     // num becomes 1 if either DELETE file is missing. No deletion list is then
@@ -71,7 +73,7 @@ namespace MD100Manager
                 {
                     num = 1;
                 }
-                // MS3_DB.exe from the working directory is passed the CSV path first and the
+                // MS3_DB.exe from the program's folder is passed the CSV path first and the
                 // copied index second. The CSV is read below, so WaitForExit has to come before
                 // that.
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
@@ -297,8 +299,9 @@ namespace MD100Manager
                 catch
                 {
                     // Any exception in the writing block shows this message, not only a sharing
-                    // conflict, and the export carries on.
+                    // conflict, and ends the export before the reader's data is cleared.
                     CustomMessageBox.Show(this, "別のプロセスで使用中のため、\n書き込みできませんでした。", "警告", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    return;
                 }
                 int deleteCsv = Settings.Default.DELETECSV;
                 if (deleteCsv > 0)
@@ -359,6 +362,7 @@ namespace MD100Manager
                     catch
                     {
                         CustomMessageBox.Show(this, "別のプロセスで使用中のため、\n書き込みできませんでした。", "警告", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        return;
                     }
                 }
                 int txtDeletecsvimport = Settings.Default.TxtDeletecsvimport;
@@ -436,10 +440,8 @@ namespace MD100Manager
                         // shorter than four characters makes Substring throw.
                         str = str.Substring(0, length - 4);
                         System.DateTime today = System.DateTime.Today;
-                        // The date part depends on the current culture's format: "yyyy/MM/dd
-                        // 0:00:00" reduces to "yyyyMMdd". Other formats can leave other characters
-                        // behind.
-                        string text = today.ToString();
+                        // The date part is "yyyyMMdd" whatever the current culture's format.
+                        string text = today.ToString("yyyyMMdd");
                         text = text.Replace("/", "");
                         text = text.Replace("0:00:00", "");
                         text = text.Replace(" ", "");
@@ -863,6 +865,10 @@ namespace MD100Manager
                         progressForm.Top = base.Top + (base.Height - progressForm.Height) / 2;
                         progressForm.Show();
                         progressForm.Refresh();
+                        // The old DB rows go in after the CSV rows, starting at firstIndex, so
+                        // CSVCONVERTDB builds the combined DB from both.
+                        firstIndex = this.dataGridView3.RowCount;
+                        Microsoft.VisualBasic.FileIO.TextFieldParser textFieldParser = null;
                         try
                         {
                             string text = "0";
@@ -874,7 +880,7 @@ namespace MD100Manager
                             string[] array2 = new string[0];
                             text = this.comboBox1.Text + "SYS_DB.IDX";
                             text2 = this.comboBox1.Text + "SYS_DB.DAT";
-                            string currentDirectory = Environment.CurrentDirectory;
+                            string currentDirectory = AppDomain.CurrentDomain.BaseDirectory;
                             string tempPath = System.IO.Path.GetTempPath();
                             str = tempPath + "SYS_DB.IDX";
                             str2 = tempPath + "SYS_DB.DAT";
@@ -911,7 +917,6 @@ namespace MD100Manager
                             // Repainting is held off while the dumped DB rows are added, and
                             // EndControlUpdate below undoes it.
                             Form1.BeginControlUpdate(this.dataGridView3);
-                            Microsoft.VisualBasic.FileIO.TextFieldParser textFieldParser;
                             if (this.rdbShiftJIS.Checked)
                             {
                                 textFieldParser = new Microsoft.VisualBasic.FileIO.TextFieldParser(tempPath + "SYS_DB.csv", System.Text.Encoding.GetEncoding("Shift_JIS"));
@@ -929,9 +934,6 @@ namespace MD100Manager
                             // exporttext, TextFieldParser honours quoted fields.
                             textFieldParser.TrimWhiteSpace = false;
                             int num2 = 0;
-                            // The old DB rows go in after the CSV rows, starting at firstIndex, so
-                            // CSVCONVERTDB builds the combined DB from both.
-                            firstIndex = this.dataGridView3.RowCount;
                             while (!textFieldParser.EndOfData)
                             {
                                 string[] array3 = textFieldParser.ReadFields();
@@ -942,12 +944,16 @@ namespace MD100Manager
                                 num2++;
                             }
                             textFieldParser.Close();
-                            num = this.dataGridView3.RowCount - 1;
+                            this.CSVCONVERTDB();
                         }
-                        catch { }
-                        // If reading the dump failed, the catch above lets this build from
-                        // whatever rows the grid holds.
-                        this.CSVCONVERTDB();
+                        catch (Exception ex)
+                        {
+                            // The existing DB could not be read: it is left as it is, not rebuilt
+                            // from the CSV rows alone.
+                            textFieldParser?.Close();
+                            CustomMessageBox.Show(this, "既存照合DBの読み込みに失敗しました。\n\n" + ex.Message, "照合DB作成", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        }
+                        num = this.dataGridView3.RowCount - 1;
                         // Removes the appended rows from the highest index down, so each RemoveAt
                         // leaves the lower indices unchanged and the grid is back to the CSV rows.
                         for (int i = num; i >= firstIndex; i--)

@@ -534,9 +534,10 @@ namespace MD100Manager
             // The whole box is cleared first, so a moved or shorter segment leaves no old yellow
             // behind.
             richTextBox1.SelectionBackColor = richTextBox1.BackColor;
-            Double dValue;
+            int iValue;
             //日時の数値チェック
-            if ((double.TryParse(numericUpDown1.Text, out dValue)) && (double.TryParse(numericUpDown2.Text, out dValue)))
+            // Both texts must be whole numbers: "3." passes a double check but not Convert.ToInt32.
+            if ((int.TryParse(numericUpDown1.Text, out iValue)) && (int.TryParse(numericUpDown2.Text, out iValue)))
             {
                 //0判定
                 if (Convert.ToInt32(numericUpDown1.Text) > 0)
@@ -632,9 +633,10 @@ namespace MD100Manager
             //全消し
             richTextBox2.SelectAll();
             richTextBox2.SelectionBackColor = richTextBox2.BackColor;
-            Double dValue;
+            int iValue;
             //日時の数値チェック
-            if ((double.TryParse(numericUpDown3.Text, out dValue)) && (double.TryParse(numericUpDown4.Text, out dValue)))
+            // Both texts must be whole numbers: "3." passes a double check but not Convert.ToInt32.
+            if ((int.TryParse(numericUpDown3.Text, out iValue)) && (int.TryParse(numericUpDown4.Text, out iValue)))
             {
                 //0判定
                 if (Convert.ToInt32(numericUpDown3.Text) > 0)
@@ -761,15 +763,16 @@ namespace MD100Manager
 
         private void txtsetupread()
         {
+            StreamReader sr = null;
             try
             {
                 int i_len;
 
                 // The drive path in comboBox1 is concatenated directly, so it must end with a
                 // separator. Any exception (missing file, short line, non-numeric field) jumps to
-                // the empty catch. It abandons all later lines and the control updates after the
-                // loop, leaving the defaults set below.
-                StreamReader sr = new StreamReader(comboBox1.Text + "MYSETUP.txt", System.Text.Encoding.Default);
+                // the catch, which closes the file. It abandons all later lines and the control
+                // updates after the loop, leaving the defaults set below.
+                sr = new StreamReader(comboBox1.Text + "MYSETUP.txt", System.Text.Encoding.Default);
 
                 int K = 0;
 
@@ -1092,6 +1095,7 @@ namespace MD100Manager
             catch
             {
                //データが存在していない場合
+               sr?.Close();
             }
         }
         #region 照合DB
@@ -1139,7 +1143,7 @@ namespace MD100Manager
                     dat = comboBox1.Text + "SYS_DB.DAT";
 
                     //MS3_DB.exeのあるフォルダのパス
-                    string cpath = System.Environment.CurrentDirectory;
+                    string cpath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                     //プログラムのTempフォルダ内のファイル
                     string Temp =  System.IO.Path.GetTempPath();

@@ -391,15 +391,14 @@ namespace MD100Manager
 
         private void ヘルプの表示XToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            // The path is built from the current working directory, not from the executable's
-            // folder. It only resolves when the process is started from the install folder.
-            string strDirName = System.Environment.CurrentDirectory;
+            // The path is built from the program's folder, wherever the process was started from.
+            string strDirName = System.AppDomain.CurrentDomain.BaseDirectory;
             Process.Start(strDirName + "\\manual");
         }
 
         private void ユーザーマニュアルを開くUToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string strDirName = System.Environment.CurrentDirectory;
+            string strDirName = System.AppDomain.CurrentDomain.BaseDirectory;
             Process.Start(strDirName + "\\マニュアル\\MD100Manager_ユーザーマニュアル.pdf");
         }
         private void 動画で設定を確認ToolStripMenuItem_Click(object sender, EventArgs e)
@@ -803,9 +802,9 @@ namespace MD100Manager
         private void deviceChange()
         {
             long lngFree;
-            // DrvInfo refers to c:\, so the size test and the capacity figures below are taken
-            // from that drive.
-            System.IO.DriveInfo DrvInfo = new System.IO.DriveInfo("c:\\");
+            // DrvInfo refers to the chosen drive, so the size test and the capacity figures below
+            // are taken from it.
+            System.IO.DriveInfo DrvInfo;
 
             Form8 f8 = new Form8();
 
@@ -817,11 +816,12 @@ namespace MD100Manager
                 if (strDrive != "0")
                 {
                     comboBox1.Text = Properties.Settings.Default.Drive;
+                    DrvInfo = new System.IO.DriveInfo(comboBox1.Text);
                     // The marker file names are appended with no separator, so the Drive value has
                     // to end in one. The drive is accepted if either marker file exists or the
                     // total size is strictly between 40,000,000 and 150,000,000 bytes (about 38 to
                     // 143 MB).
-                    if (System.IO.File.Exists(comboBox1.Text + "TARGET.txt") || System.IO.File.Exists(comboBox1.Text + "MYSETUP.txt") || (DrvInfo.TotalSize > 40000000 && DrvInfo.TotalSize < 150000000))
+                    if (System.IO.File.Exists(comboBox1.Text + "TARGET.txt") || System.IO.File.Exists(comboBox1.Text + "MYSETUP.txt") || (DrvInfo.IsReady && DrvInfo.TotalSize > 40000000 && DrvInfo.TotalSize < 150000000))
                     {
                         label2.Text = "接続済み...";
                         label2.ForeColor = System.Drawing.Color.Black;
@@ -846,7 +846,6 @@ namespace MD100Manager
     
                         //空き容量（MB）
                         lngFree = DrvInfo.TotalFreeSpace / 1024 / 1024;
-                        //APIには本体からの容量ではなくＰＣのｈｄｄの容量を渡してくるので計算し正確値を表示
                         label10.Text = (DrvInfo.TotalSize / 1024 / 1024).ToString();
                         label6.Text = lngFree.ToString();
                         //割合（％）

@@ -1040,9 +1040,9 @@ namespace MD100Manager
             }
             else
             {
-                // The text must parse as an integer. Zero or negative values are cleared, and
-                // focus returns to the box.
-                if (Int32.Parse(this.textBox4.Text) <= 0)
+                // Text that is not an integer (pasted past the KeyPress filter), zero or a negative
+                // value is cleared, and focus returns to the box.
+                if (!Int32.TryParse(this.textBox4.Text, out int i_No) || i_No <= 0)
                 {
                     CustomMessageBox.Show(this, "本体番号には 1 以上の値を指定してください。", "本体番号",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -92,10 +92,10 @@ namespace MD100Manager
             //バックアップ用スクリプトを非表示で実行
             Process proc = new Process();
             proc.StartInfo.FileName = "CScript";
-            // The script path is taken from the current directory, not the executable's folder.
-            // Quotes are stripped from the drive text so that it cannot end its quoted argument
-            // early. The backup name has no spaces and needs no quotes.
-            proc.StartInfo.Arguments = "\"" + Environment.CurrentDirectory + "\\MAINTE.vbs\" \"" + comboBox1.Text.Replace("\"", "") + "\" " + backupName + " ZIP ZIP";
+            // The script path is taken from the program's folder. Quotes are stripped from the
+            // drive text so that it cannot end its quoted argument early. The backup name has no
+            // spaces and needs no quotes.
+            proc.StartInfo.Arguments = "\"" + AppDomain.CurrentDomain.BaseDirectory + "\\MAINTE.vbs\" \"" + comboBox1.Text.Replace("\"", "") + "\" " + backupName + " ZIP ZIP";
             proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // The loop below blocks the UI thread until the script ends. It only polls once a
             // second.
@@ -836,11 +836,8 @@ namespace MD100Manager
 
                         //overlap
                         DateTime dtToday = DateTime.Today;
-                        // The date text comes from the current culture's default format. With a
-                        // slash-separated date and a "0:00:00" time, removing slashes, that time
-                        // and spaces leaves only the date digits. Other cultures leave other text
-                        // in the file name.
-                        string today = dtToday.ToString();
+                        // The date text is "yyyyMMdd" whatever the current culture's format.
+                        string today = dtToday.ToString("yyyyMMdd");
                         today = today.Replace("/", "");
                         today = today.Replace("0:00:00", "");
                         today = today.Replace(" ", "");

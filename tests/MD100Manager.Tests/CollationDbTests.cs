@@ -190,6 +190,14 @@ namespace MD100Manager.Tests
                         Assert.Equal("C003,ぶどう", Grid(app, "dataGridView3"));
                         app.Press("button34_Click");
                         Assert.Equal("A001,みかん,大|B002,りんご|C003,ぶどう", Grid(app, "dataGridView5"));
+
+                        // an index cut short cannot be read: the DB stays as it is and the grid keeps the CSV's rows
+                        byte[] idx = File.ReadAllBytes(Reader.Drive + "SYS_DB.IDX"), dat = File.ReadAllBytes(Reader.Drive + "SYS_DB.DAT");
+                        File.WriteAllBytes(Reader.Drive + "SYS_DB.IDX", idx.Take(idx.Length - 1).ToArray());
+                        Assert.StartsWith("既存照合DBの読み込みに失敗しました。", Build(app, Csv("add.csv", "code,name\r\nD004,もも\r\n")));
+                        Assert.Equal("D004,もも", Grid(app, "dataGridView3"));
+                        Assert.Equal(idx.Length - 1, File.ReadAllBytes(Reader.Drive + "SYS_DB.IDX").Length);
+                        Assert.Equal(dat, File.ReadAllBytes(Reader.Drive + "SYS_DB.DAT"));
                     }
                     using (App app = new App())
                     {

@@ -98,14 +98,35 @@ namespace MD100Manager.Tests
                     app.Get<CheckBox>("chkBox行番号付加").CheckState = CheckState.Checked;
                     app.Get<CheckBox>("chkBox照合情報出力なし").CheckState = CheckState.Checked;
                     app.Get<CheckBox>("chkBox読み取りデータ初期化").CheckState = CheckState.Checked;
-                    app.Press("button5_Click");
+                    // started from another folder (a shortcut's): MS3_DB.exe is still found beside the program
+                    Environment.CurrentDirectory = Path.GetTempPath();
 
+                    // a full disk: the export stops before the reader's data is cleared
+                    string full = Path.Combine(Out, "full");
+                    Directory.CreateDirectory(full);
+                    Reader.Run("mount", "-t tmpfs -o size=4k tmpfs " + full);
+                    try
+                    {
+                        File.WriteAllBytes(Path.Combine(full, "fill"), new byte[4096]);
+                        app.Get<TextBox>("textBox1").Text = Path.Combine(full, "Data.csv");
+                        app.Press("button5_Click");
+                        Assert.Equal("別のプロセスで使用中のため、\n書き込みできませんでした。", app.Messages.Last());
+                        Assert.NotEqual(0, Size("TARGET.TXT"));
+                    }
+                    finally
+                    {
+                        Reader.Run("umount", full);
+                    }
+
+                    app.Get<TextBox>("textBox1").Text = Path.Combine(Out, "Data.csv");
+                    app.Press("button5_Click");
                     Assert.Equal(new[] { "1,4901234567890,2024/01/05", "2,4901234567892,2024/01/05,テスト商品", "3, 備考:箱つぶれ" }, Lines("Data" + Today + "_0.csv"));
                     Assert.Equal(new[] { "1,4901234567895,2024/01/05" }, Lines("Data" + Today + "_0_NoData.csv"));
                     Assert.Equal(new[] { "1,2,3,4", "2,4901234567891,2024/01/05,:n" }, Lines("Data" + Today + "_0_ERR.csv"));
                     Assert.Equal("出力が完了しました。\n\n※読み取り済みバーコードデータを削除しました。", app.Messages.Last());
                     Assert.Equal(0, Size("TARGET.TXT"));
-                    Assert.False(File.Exists(Reader.Drive + "DELETE.IDX") || File.Exists(Reader.Drive + "DELETE.DAT"));
+                    // listed, not looked up: the kernel keeps an unlinked name's other spelling for a second
+                    Assert.Equal(new[] { "MYSETUP.txt", "TARGET.TXT" }, Directory.GetFiles(Reader.Drive).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
                 }
             });
         }

@@ -83,6 +83,8 @@ namespace MD100Manager.Tests
                     Check(app, "radioButton28", "radioButton33", "radioButton37");
                     app.Answers.Enqueue(DialogResult.Yes); // UTF-8 differs from the reader's DB encoding
                     Check(app, "rdbRdUTF8");
+                    // a decimal point typed after the digit is no number: nothing is painted
+                    app.Get<NumericUpDown>("numericUpDown1").Text = "3.";
                     app.Get<NumericUpDown>("numericUpDown1").Text = "3";
                     app.Get<NumericUpDown>("numericUpDown2").Text = "2";
                     app.Get<NumericUpDown>("numericUpDown3").Text = "5";
@@ -177,10 +179,13 @@ namespace MD100Manager.Tests
                     Assert.Equal(new[] { true, false }, new[] { letter.Handled, digit.Handled });
                     Assert.Equal("半角数字で入力してください。", app.Messages.Last());
 
-                    number.Text = "0";
-                    Raise(number, "OnLeave", System.EventArgs.Empty);
-                    Assert.Equal("", number.Text);
-                    Assert.Contains("1 以上の値を指定してください", app.Messages.Last());
+                    foreach (string text in new[] { "0", "1a" })  // "1a" pasted past the key filter
+                    {
+                        number.Text = text;
+                        Raise(number, "OnLeave", System.EventArgs.Empty);
+                        Assert.Equal("", number.Text);
+                        Assert.Contains("1 以上の値を指定してください", app.Messages.Last());
+                    }
 
                     app.Press("button16_Click");
                     Assert.Contains("本体番号が未入力です。", app.Messages.Last());
