@@ -18,7 +18,7 @@ namespace RemoveDriveByLetter
         private const string GUID_DEVINTERFACE_CDROM = "53f56308-b6bf-11d0-94f2-00a0c91efb8b";
 
         /// <summary>
-        /// ~0 is -1, the value handles are compared against after ToInt32.
+        /// ~0 is -1, the value handles are compared against after ToInt64 (pointer-sized on 64-bit).
         /// </summary>
         private const int INVALID_HANDLE_VALUE = ~0;
         private const int GENERIC_READ = unchecked((int)0x80000000);
@@ -76,7 +76,7 @@ namespace RemoveDriveByLetter
             public int cbSize = Marshal.SizeOf(typeof(SP_DEVICE_INTERFACE_DATA));
             public Guid interfaceClassGuid = Guid.Empty;
             public int flags = 0;
-            public int reserved = 0;
+            public IntPtr reserved = IntPtr.Zero;
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace RemoveDriveByLetter
             public int cbSize = Marshal.SizeOf(typeof(SP_DEVINFO_DATA));
             public Guid classGuid = Guid.Empty;
             public int devInst = 0;
-            public int reserved = 0;
+            public IntPtr reserved = IntPtr.Zero;
         }
 
         private struct STORAGE_DEVICE_NUMBER
@@ -154,7 +154,7 @@ namespace RemoveDriveByLetter
             // Verilen sürücü harfiyle bir dosya tanımlayıcısı (handle) elde edelim.
 
             IntPtr hVolume = CreateFile(@"\\.\" + driveCharWithColon, 0, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
-            if (hVolume.ToInt32() == INVALID_HANDLE_VALUE)
+            if (hVolume.ToInt64() == INVALID_HANDLE_VALUE)
                 return false;
 
             // Handle ile birlikte fiziksel aygıt numarasını da elde edelim.
@@ -276,7 +276,7 @@ namespace RemoveDriveByLetter
             // DIGCF_PRESENT limits the set to devices that are attached now.
             IntPtr hDevInfo = SetupDiGetClassDevs(ref guid, 0, IntPtr.Zero, DIGCF_PRESENT | DIGCF_DEVICEINTERFACE);
 
-            if (hDevInfo.ToInt32() == INVALID_HANDLE_VALUE)
+            if (hDevInfo.ToInt64() == INVALID_HANDLE_VALUE)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }
@@ -294,6 +294,7 @@ namespace RemoveDriveByLetter
                     int err = Marshal.GetLastWin32Error();
                     if (err != ERROR_NO_MORE_ITEMS)
                     {
+                        SetupDiDestroyDeviceInfoList(hDevInfo);
                         throw new Win32Exception(err);
                     }
 
@@ -313,6 +314,7 @@ namespace RemoveDriveByLetter
                     int err = Marshal.GetLastWin32Error();
                     if (err != ERROR_INSUFFICIENT_BUFFER)
                     {
+                        SetupDiDestroyDeviceInfoList(hDevInfo);
                         throw new Win32Exception(err);
                     }
                 }
@@ -322,9 +324,9 @@ namespace RemoveDriveByLetter
 
                 SP_DEVICE_INTERFACE_DETAIL_DATA structObj = new SP_DEVICE_INTERFACE_DETAIL_DATA();
                 // The header size, not the buffer size, goes in cbSize. With Pack = 2 this is the
-                // int plus one short, 4 + 2 = 6 bytes. The API checks this value against the fixed
-                // part of the structure.
-                structObj.cbSize = Marshal.SizeOf(typeof(SP_DEVICE_INTERFACE_DETAIL_DATA));
+                // int plus one short, 4 + 2 = 6 bytes; a 64-bit process pads it to 8. The API
+                // checks this value against the fixed part of the structure.
+                structObj.cbSize = IntPtr.Size == 8 ? 8 : Marshal.SizeOf(typeof(SP_DEVICE_INTERFACE_DETAIL_DATA));
 
                 Marshal.StructureToPtr(structObj, interfaceDetailStructPtr, false);
 
@@ -332,6 +334,7 @@ namespace RemoveDriveByLetter
                 if (!SetupDiGetDeviceInterfaceDetail(hDevInfo, interfaceData, interfaceDetailStructPtr, pSize, ref pSize, devInfoData))
                 {
                     Marshal.FreeHGlobal(interfaceDetailStructPtr);
+                    SetupDiDestroyDeviceInfoList(hDevInfo);
                     throw new Win32Exception(Marshal.GetLastWin32Error());
                 }
 
@@ -347,15 +350,15 @@ namespace RemoveDriveByLetter
 
                 IntPtr hDrive = CreateFile(devicePathName, 0, FILE_SHARE_READ | FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
 
-                if (hDrive.ToInt32() != INVALID_HANDLE_VALUE)
+                if (hDrive.ToInt64() != INVALID_HANDLE_VALUE)
                 {
                     long driveDeviceNumber = GetDeviceNumber(hDrive);
                     // The volume and the disk interface are linked only by an equal storage device
                     // number. The first match wins.
                     if (DeviceNumber == driveDeviceNumber)
                     {
-                        // The info list is released on both exits: here on a match and after the
-                        // loop when nothing matches.
+                        // The info list is released on every exit: here on a match, after the
+                        // loop when nothing matches, and before each error is thrown.
                         SetupDiDestroyDeviceInfoList(hDevInfo);
                         return devInfoData.devInst;
                     }

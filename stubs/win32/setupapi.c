@@ -27,18 +27,18 @@ typedef struct {
     uint8_t data4[8];
 } GUID;
 
-typedef struct {            /* SP_DEVICE_INTERFACE_DATA as RemoveDriveTools lays it out */
+typedef struct {            /* SP_DEVICE_INTERFACE_DATA: Reserved is pointer-sized, as on Windows */
     int32_t cbSize;
     GUID interfaceClassGuid;
     int32_t flags;
-    int32_t reserved;       /* here: member index + 1 */
+    intptr_t reserved;      /* here: member index + 1 */
 } SP_DEVICE_INTERFACE_DATA;
 
-typedef struct {            /* SP_DEVINFO_DATA as RemoveDriveTools lays it out */
+typedef struct {            /* SP_DEVINFO_DATA: Reserved is pointer-sized, as on Windows */
     int32_t cbSize;
     GUID classGuid;
     int32_t devInst;
-    int32_t reserved;
+    intptr_t reserved;
 } SP_DEVINFO_DATA;
 
 #define INVALID_HANDLE_VALUE ((intptr_t)-1)
@@ -158,6 +158,11 @@ BOOL SetupDiGetDeviceInterfaceDetail(intptr_t h, SP_DEVICE_INTERFACE_DATA *data,
         devInfo->devInst = dev_inst(mountPoint);
     if (!detail || detailSize < need) {
         errno = ERROR_INSUFFICIENT_BUFFER;
+        return 0;
+    }
+    /* the detail's cbSize: its fixed part, a 32-bit int and one character, 8 bytes on 64-bit */
+    if (*(int32_t *)detail != (sizeof(void *) == 8 ? 8 : 6)) {
+        errno = ERROR_INVALID_USER_BUFFER;
         return 0;
     }
     snprintf((char *)detail + 4, (size_t)(detailSize - 4), "\\\\?\\%s", mountPoint);
