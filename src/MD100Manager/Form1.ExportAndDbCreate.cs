@@ -14,12 +14,12 @@ namespace MD100Manager
         /// </summary>
         private void exporttext()
         {
-            string text = "確認";
+            string caption = "確認";
             // A minimized window means an automatic export. Every notice then goes to a tray
             // balloon instead of a modal box, and the caption gets the automatic-export label.
             if (base.WindowState == FormWindowState.Minimized)
             {
-                text = "確認（自動出力）";
+                caption = "確認（自動出力）";
             }
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(this.comboBox1.Text + "\\TARGET.TXT");
             // A cleared device leaves a zero-length TARGET.TXT, which ends the export here.
@@ -27,7 +27,7 @@ namespace MD100Manager
             {
                 if (base.WindowState != FormWindowState.Minimized)
                 {
-                    CustomMessageBox.Show(this, "データが存在しないためCSV出力を中止しました。", text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    CustomMessageBox.Show(this, "データが存在しないためCSV出力を中止しました。", caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     return;
                 }
                 this.notifyIcon1.BalloonTipText = "データが存在しないためCSV自動出力を中止しました。";
@@ -42,42 +42,42 @@ namespace MD100Manager
                 this.dataGridView1.Rows.Clear();
                 this.dataGridView2.Rows.Clear();
                 this.dataGridView4.Rows.Clear();
-                string text2 = "0";
-                string text3 = "0";
-                string str = "0";
-                string str2 = "0";
-                int num = 0;
-                string text4 = string.Empty;
-                string[] array = new string[0];
-                string[] array2 = new string[0];
-                int num2 = 0;
-                text2 = this.comboBox1.Text + "DELETE.IDX";
-                text3 = this.comboBox1.Text + "DELETE.DAT";
-                string currentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-                str = tempPath + "DELETE.IDX";
-                str2 = tempPath + "DELETE.DAT";
+                string deleteIdxPath = "0";
+                string deleteDatPath = "0";
+                string tempIdxPath = "0";
+                string tempDatPath = "0";
+                int noDeleteFiles = 0;
+                string deleteList = string.Empty;
+                string[] fields = new string[0];
+                string[] deleteNumbers = new string[0];
+                int headerSkipped = 0;
+                deleteIdxPath = this.comboBox1.Text + "DELETE.IDX";
+                deleteDatPath = this.comboBox1.Text + "DELETE.DAT";
+                string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                tempIdxPath = tempPath + "DELETE.IDX";
+                tempDatPath = tempPath + "DELETE.DAT";
                 // The previous DELETE.csv and the temp copies are removed first, so the read below
                 // and the _ERR.csv move only ever see what MS3_DB.exe wrote from this reader's files.
                 System.IO.File.Delete(tempPath + "DELETE.csv");
-                System.IO.File.Delete(str);
-                System.IO.File.Delete(str2);
+                System.IO.File.Delete(tempIdxPath);
+                System.IO.File.Delete(tempDatPath);
                 try
                 {
-                    // num becomes 1 if either DELETE file is missing. No deletion list is then
-                    // read, array2 stays empty and every record is kept.
-                    System.IO.File.Copy(text2, str, true);
-                    System.IO.File.Copy(text3, str2, true);
-                    num = 0;
+                    // noDeleteFiles becomes 1 if either DELETE file is missing. No deletion list is
+                    // then read, deleteNumbers stays empty and every record is kept.
+                    System.IO.File.Copy(deleteIdxPath, tempIdxPath, true);
+                    System.IO.File.Copy(deleteDatPath, tempDatPath, true);
+                    noDeleteFiles = 0;
                 }
                 catch (System.IO.FileNotFoundException)
                 {
-                    num = 1;
+                    noDeleteFiles = 1;
                 }
                 // MS3_DB.exe from the program's folder is passed the CSV path first and the
                 // copied index second. The CSV is read below, so WaitForExit has to come before
                 // that.
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
-                process.StartInfo.FileName = currentDirectory + "\\MS3_DB.exe";
+                process.StartInfo.FileName = baseDirectory + "\\MS3_DB.exe";
                 process.StartInfo.Arguments = string.Concat(new string[]
                 {
                     "\"",
@@ -92,77 +92,69 @@ namespace MD100Manager
                 process.Start();
                 process.WaitForExit();
                 process.Close();
-                if (num != 1)
+                if (noDeleteFiles != 1)
                 {
-                    System.IO.StreamReader streamReader = new System.IO.StreamReader(tempPath + "DELETE.csv", System.Text.Encoding.Default);
-                    text4 = string.Empty;
-                    array = new string[0];
-                    num2 = 0;
-                    while (streamReader.Peek() >= 0)
+                    System.IO.StreamReader deleteReader = new System.IO.StreamReader(tempPath + "DELETE.csv", System.Text.Encoding.Default);
+                    while (deleteReader.Peek() >= 0)
                     {
-                        string text5 = streamReader.ReadLine();
+                        string deleteLine = deleteReader.ReadLine();
                         // Quotes are stripped and the line is split on every comma, so a quoted
                         // field containing a comma becomes several cells.
-                        text5 = text5.Replace("\"", "");
-                        array = text5.Split(new char[]
+                        deleteLine = deleteLine.Replace("\"", "");
+                        fields = deleteLine.Split(new char[]
                         {
                             ','
                         });
                         // The first line of DELETE.csv is a header and is skipped.
-                        if (num2 <= 0)
+                        if (headerSkipped <= 0)
                         {
-                            num2 = 1;
+                            headerSkipped = 1;
                         }
                         else
                         {
-                            this.dataGridView1.Rows.Add(array);
-                            // Numbers are joined with a trailing comma, so array2 ends with an
-                            // empty element. A record number is never empty, so that element never
+                            this.dataGridView1.Rows.Add(fields);
+                            // Numbers are joined with a trailing comma, so deleteNumbers ends with
+                            // an empty element. A record number is never empty, so that element never
                             // matches.
-                            text4 = text4 + array[0] + ",";
+                            deleteList = deleteList + fields[0] + ",";
                         }
                     }
-                    array2 = text4.Split(new char[]
+                    deleteNumbers = deleteList.Split(new char[]
                     {
                         ','
                     });
-                    streamReader.Close();
+                    deleteReader.Close();
                 }
-                int num3 = 0;
-                int num4 = 0;
+                int lineCount = 0;
+                int keptFieldCount = 0;
                 try
                 {
-                    System.IO.StreamReader streamReader2 = new System.IO.StreamReader(this.comboBox1.Text + "\\TARGET.TXT", System.Text.Encoding.Default);
-                    num3 = 0;
-                    num4 = 0;
-                    num2 = 1;
-                    array = new string[0];
-                    // num5 is the 1-based record number and advances only on odd lines; num3
-                    // counts every line.
-                    int num5 = 1;
-                    int num6 = 1;
+                    System.IO.StreamReader targetReader = new System.IO.StreamReader(this.comboBox1.Text + "\\TARGET.TXT", System.Text.Encoding.Default);
+                    // recordNo is the 1-based record number and advances only on odd lines;
+                    // lineCount counts every line.
+                    int recordNo = 1;
+                    int destination = 1;
                     int huyoucheck = Settings.Default.huyoucheck;
                     int datasiwake = Settings.Default.Datasiwake;
-                    while (streamReader2.Peek() >= 0)
+                    while (targetReader.Peek() >= 0)
                     {
-                        num3++;
-                        string text6Temp = streamReader2.ReadLine();
-                        string numOutput = num5.ToString();
-                        string[] csvBuf = text6Temp.Split(new char[]
+                        lineCount++;
+                        string targetLine = targetReader.ReadLine();
+                        string numOutput = recordNo.ToString();
+                        string[] csvBuf = targetLine.Split(new char[]
                         {
                             ','
                         });
                         if (huyoucheck > 0)
                         {
-                            string value = text6Temp;
                             // When huyoucheck is on, the marker is cut from the written text, so
                             // "A,B,:y" becomes "A,B". The test looks anywhere in the line, but it
                             // is always the last field that is dropped. csvBuf was split before
                             // this, so the status check below still sees the marker.
-                            if (value.Contains(",:s") || value.Contains(",:n") || value.Contains(",:y"))
+                            if (targetLine.Contains(",:s") || targetLine.Contains(",:n") || targetLine.Contains(",:y"))
                             {
-                                num4 = csvBuf.Length - 1;
-                                text6Temp = string.Join(",", csvBuf, 0, num4);
+                                keptFieldCount = csvBuf.Length - 1;
+                                targetLine = string.Join(",", csvBuf, 0, keptFieldCount);
                             }
                         }
                         // The status marker in the last field picks the destination. ":y" and any
@@ -173,46 +165,46 @@ namespace MD100Manager
                         {
                             if (csvBuf[csvBuf.Length - 1] == ":s")
                             {
-                                num6 = 3;
+                                destination = 3;
                             }
                             else if (csvBuf[csvBuf.Length - 1] == ":y")
                             {
-                                num6 = 1;
+                                destination = 1;
                             }
                             else if (csvBuf[csvBuf.Length - 1] == ":n")
                             {
-                                num6 = 2;
+                                destination = 2;
                             }
                             else
                             {
-                                num6 = 1;
+                                destination = 1;
                             }
                         }
-                        // Odd lines are records, numbered from 1 by num5. A record is dropped when
-                        // its number appears in the first column of DELETE.csv. The match is on
+                        // Odd lines are records, numbered from 1 by recordNo. A record is dropped
+                        // when its number appears in the first column of DELETE.csv. The match is on
                         // exact text, so "7" matches record 7 but "07" would not. Even lines are
                         // never checked against that list.
-                        if (num3 % 2 == 1 && -1 == System.Array.IndexOf<string>(array2, numOutput))
+                        if (lineCount % 2 == 1 && -1 == System.Array.IndexOf<string>(deleteNumbers, numOutput))
                         {
-                            if (datasiwake == 0 || num6 == 1)
+                            if (datasiwake == 0 || destination == 1)
                             {
                                 this.dataGridView2.Rows.Add(new object[]
                                 {
-                                    text6Temp
+                                    targetLine
                                 });
                             }
-                            else if (num6 == 2)
+                            else if (destination == 2)
                             {
                                 this.dataGridView4.Rows.Add(new object[]
                                 {
-                                    text6Temp
+                                    targetLine
                                 });
                             }
-                            num5++;
+                            recordNo++;
                         }
-                        else if (num3 % 2 == 1 && -1 != System.Array.IndexOf<string>(array2, numOutput))
+                        else if (lineCount % 2 == 1 && -1 != System.Array.IndexOf<string>(deleteNumbers, numOutput))
                         {
-                            num5++;
+                            recordNo++;
                         }
                         else
                         {
@@ -221,23 +213,23 @@ namespace MD100Manager
                                 // Even lines are kept only when their second character is not
                                 // blank. A line shorter than two characters makes Substring throw,
                                 // and the empty catch drops it without notice.
-                                string text7 = text6Temp.Substring(1, 1);
-                                if (!string.IsNullOrEmpty(text7))
+                                string secondChar = targetLine.Substring(1, 1);
+                                if (!string.IsNullOrEmpty(secondChar))
                                 {
-                                    if (!string.IsNullOrWhiteSpace(text7))
+                                    if (!string.IsNullOrWhiteSpace(secondChar))
                                     {
-                                        if (datasiwake == 0 || num6 == 1)
+                                        if (datasiwake == 0 || destination == 1)
                                         {
                                             this.dataGridView2.Rows.Add(new object[]
                                             {
-                                                text6Temp
+                                                targetLine
                                             });
                                         }
-                                        else if (num6 == 2)
+                                        else if (destination == 2)
                                         {
                                             this.dataGridView4.Rows.Add(new object[]
                                             {
-                                                text6Temp
+                                                targetLine
                                             });
                                         }
                                     }
@@ -248,7 +240,7 @@ namespace MD100Manager
                             }
                         }
                     }
-                    streamReader2.Close();
+                    targetReader.Close();
                 }
                 catch
                 {
@@ -262,8 +254,7 @@ namespace MD100Manager
                     using (System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(this.textBox1.Text, false, System.Text.Encoding.GetEncoding("shift_jis")))
                     {
                         int rowCount = this.dataGridView2.Rows.Count;
-                        num2 = 0;
-                        int num5 = 1;
+                        int rowNo = 1;
                         int setDataNo = Settings.Default.SetDataNo;
                         // The grid's placeholder row for new entries holds no data and is left out
                         // of the count.
@@ -278,19 +269,17 @@ namespace MD100Manager
                             {
                                 list.Add(this.dataGridView2[j, i].Value.ToString());
                             }
-                            string[] array3 = list.ToArray();
+                            string[] cells = list.ToArray();
                             if (setDataNo == 0)
                             {
-                                string value2 = string.Join(",", array3);
-                                streamWriter.WriteLine(value2);
+                                streamWriter.WriteLine(string.Join(",", cells));
                             }
                             else
                             {
-                                string value3 = string.Join(",", array3);
                                 // With SetDataNo on, each row is prefixed with its 1-based
                                 // position in this file, e.g. "1,A,B" then "2,C,D".
-                                streamWriter.WriteLine(num5.ToString() + "," + value3);
-                                num5++;
+                                streamWriter.WriteLine(rowNo.ToString() + "," + string.Join(",", cells));
+                                rowNo++;
                             }
                         }
                         streamWriter.Close();
@@ -306,8 +295,8 @@ namespace MD100Manager
                 int deleteCsv = Settings.Default.DELETECSV;
                 if (deleteCsv > 0)
                 {
-                    string text2Temp = tempPath + "DELETE.csv";
-                    if (System.IO.File.Exists(text2Temp))
+                    string deleteCsvPath = tempPath + "DELETE.csv";
+                    if (System.IO.File.Exists(deleteCsvPath))
                     {
                         // The deletion list is kept beside the output, so "out_0.csv" gives
                         // "out_0_ERR.csv". Replace is case-sensitive and acts on every ".csv" in
@@ -315,48 +304,45 @@ namespace MD100Manager
                         // deleted first.
                         string destFileName = this.textBox1.Text.Replace(".csv", "_ERR.csv");
                         System.IO.File.Delete(destFileName);
-                        System.IO.File.Move(text2Temp, destFileName);
+                        System.IO.File.Move(deleteCsvPath, destFileName);
                     }
                 }
-                int datasiwake2 = Settings.Default.Datasiwake;
-                if (datasiwake2 == 1)
+                if (Settings.Default.Datasiwake == 1)
                 {
                     // Lines marked ":n" go to a sibling file, so "out_0.csv" gives
                     // "out_0_NoData.csv". Its numbering restarts at 1.
-                    text2 = this.textBox1.Text.Replace(".csv", "_NoData.csv");
-                    System.IO.File.Delete(text2);
+                    string noDataPath = this.textBox1.Text.Replace(".csv", "_NoData.csv");
+                    System.IO.File.Delete(noDataPath);
                     try
                     {
-                        using (System.IO.StreamWriter streamWriter2 = new System.IO.StreamWriter(text2, false, System.Text.Encoding.GetEncoding("shift_jis")))
+                        using (System.IO.StreamWriter noDataWriter = new System.IO.StreamWriter(noDataPath, false, System.Text.Encoding.GetEncoding("shift_jis")))
                         {
-                            int rowCount2 = this.dataGridView4.Rows.Count;
-                            int num7 = 1;
-                            int setDataNo2 = Settings.Default.SetDataNo;
+                            int rowCount = this.dataGridView4.Rows.Count;
+                            int rowNo = 1;
+                            int setDataNo = Settings.Default.SetDataNo;
                             if (this.dataGridView4.AllowUserToAddRows)
                             {
-                                rowCount2--;
+                                rowCount--;
                             }
-                            for (int k = 0; k < rowCount2; k++)
+                            for (int i = 0; i < rowCount; i++)
                             {
-                                System.Collections.Generic.List<string> list2 = new System.Collections.Generic.List<string>();
-                                for (int l = 0; l < this.dataGridView4.Columns.Count; l++)
+                                System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+                                for (int j = 0; j < this.dataGridView4.Columns.Count; j++)
                                 {
-                                    list2.Add(this.dataGridView4[l, k].Value.ToString());
+                                    list.Add(this.dataGridView4[j, i].Value.ToString());
                                 }
-                                string[] array4 = list2.ToArray();
-                                if (setDataNo2 == 0)
+                                string[] cells = list.ToArray();
+                                if (setDataNo == 0)
                                 {
-                                    string value4 = string.Join(",", array4);
-                                    streamWriter2.WriteLine(value4);
+                                    noDataWriter.WriteLine(string.Join(",", cells));
                                 }
                                 else
                                 {
-                                    string value5 = string.Join(",", array4);
-                                    streamWriter2.WriteLine(num7.ToString() + "," + value5);
-                                    num7++;
+                                    noDataWriter.WriteLine(rowNo.ToString() + "," + string.Join(",", cells));
+                                    rowNo++;
                                 }
                             }
-                            streamWriter2.Close();
+                            noDataWriter.Close();
                         }
                     }
                     catch
@@ -385,7 +371,7 @@ namespace MD100Manager
                 {
                     if (base.WindowState != FormWindowState.Minimized)
                     {
-                        CustomMessageBox.Show(this, "データが出力されなかったため本体のデータを削除していません。", text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        CustomMessageBox.Show(this, "データが出力されなかったため本体のデータを削除していません。", caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         return;
                     }
                     this.notifyIcon1.BalloonTipText = "データが出力されなかったため本体のデータを削除していません。";
@@ -397,11 +383,11 @@ namespace MD100Manager
                 {
                     if (txtDeletecsvimport == 1 && System.IO.File.Exists(this.textBox1.Text))
                     {
-                        CustomMessageBox.Show(this, "出力が完了しました。\n\n※読み取り済みバーコードデータを削除しました。", text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        CustomMessageBox.Show(this, "出力が完了しました。\n\n※読み取り済みバーコードデータを削除しました。", caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                     else
                     {
-                        CustomMessageBox.Show(this, "出力が完了しました。", text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        CustomMessageBox.Show(this, "出力が完了しました。", caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                 }
                 else
@@ -434,31 +420,28 @@ namespace MD100Manager
                     if (this.textBox1.Text != "")
                     {
                         string originalText = this.textBox1.Text;
-                        string str = this.textBox1.Text;
-                        int length = str.Length;
+                        string basePath = this.textBox1.Text;
+                        int length = basePath.Length;
                         // Drops the last four characters, taken to be the ".csv" extension. A path
                         // shorter than four characters makes Substring throw.
-                        str = str.Substring(0, length - 4);
+                        basePath = basePath.Substring(0, length - 4);
                         System.DateTime today = System.DateTime.Today;
                         // The date part is "yyyyMMdd" whatever the current culture's format.
-                        string text = today.ToString("yyyyMMdd");
-                        text = text.Replace("/", "");
-                        text = text.Replace("0:00:00", "");
-                        text = text.Replace(" ", "");
-                        int num = 0;
+                        string date = today.ToString("yyyyMMdd");
+                        int number = 0;
                         // Counts up from 0 until a free name is found. "out.csv" becomes
                         // "outyyyyMMdd_0.csv", or "_1" if that is taken, so no earlier export is
                         // overwritten.
                         while (true)
                         {
-                            if (System.IO.File.Exists(str + text + "_" + num.ToString() + ".csv"))
+                            if (System.IO.File.Exists(basePath + date + "_" + number.ToString() + ".csv"))
                             {
-                                num++;
+                                number++;
                             }
                             else
                             {
                                 this.textBox1.ResetText();
-                                this.textBox1.Text = str + text + "_" + num.ToString() + ".csv";
+                                this.textBox1.Text = basePath + date + "_" + number.ToString() + ".csv";
                                 break;
                             }
                         }
@@ -561,21 +544,21 @@ namespace MD100Manager
 
         private void pictureBox3_DragDrop(object sender, DragEventArgs e)
         {
-            string text = this.myFile.returnfilePath(e, 0);
-            if (this.myFile.checkFileType(text))
+            string filePath = this.myFile.returnfilePath(e, 0);
+            if (this.myFile.checkFileType(filePath))
             {
-                string[] array = (string[])e.Data.GetData(DataFormats.FileDrop);
+                string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
                 // Only the first dropped file is type-checked, but the loop leaves the last one in
                 // textBox3.
-                foreach (string text2 in array)
+                foreach (string file in files)
                 {
-                    this.textBox3.Text = text2;
+                    this.textBox3.Text = file;
                 }
                 this.MD100DBMAKEBUN(1);
-                int num = 1;
-                Settings.Default["readcsvretu"] = num;
+                int column = 1;
+                Settings.Default["readcsvretu"] = column;
                 Settings.Default.Save();
-                this.numericUpDown5.Value = num;
+                this.numericUpDown5.Value = column;
                 return;
             }
             CustomMessageBox.Show(this, "CSVファイルを指定してください。", "作成元ファイル指定", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -605,10 +588,10 @@ namespace MD100Manager
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 this.textBox3.Text = openFileDialog.FileName;
-                int num = 1;
-                Settings.Default["readcsvretu"] = num;
+                int column = 1;
+                Settings.Default["readcsvretu"] = column;
                 Settings.Default.Save();
-                this.numericUpDown5.Value = num;
+                this.numericUpDown5.Value = column;
                 this.MD100DBMAKEBUN(1);
             }
         }
@@ -807,34 +790,33 @@ namespace MD100Manager
                 string sourceFileName = this.comboBox1.Text + "MYSETUP.TXT";
                 string tempPath = System.IO.Path.GetTempPath();
                 string path = tempPath + "MYSETUP.TXT";
-                bool flag = false;
+                bool changed = false;
                 using (System.IO.StreamReader streamReader = new System.IO.StreamReader(sourceFileName))
                 {
                     using (System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(path, false))
                     {
-                        int num = 0;
+                        int lineIndex = 0;
                         while (streamReader.Peek() >= 0)
                         {
-                            string text = streamReader.ReadLine();
-                            int num2 = num;
+                            string line = streamReader.ReadLine();
                             // Index 8 is the ninth line, counting from 0.
-                            if (num2 == 8)
+                            if (lineIndex == 8)
                             {
-                                string text2 = System.Convert.ToString(this.GetDBEncode());
-                                if (text[1] != text2[0])
+                                string dbEncode = System.Convert.ToString(this.GetDBEncode());
+                                if (line[1] != dbEncode[0])
                                 {
-                                    System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(text);
-                                    stringBuilder[1] = text2[0];
-                                    text = stringBuilder.ToString();
-                                    flag = true;
+                                    System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(line);
+                                    stringBuilder[1] = dbEncode[0];
+                                    line = stringBuilder.ToString();
+                                    changed = true;
                                 }
                             }
-                            streamWriter.WriteLine(text);
-                            num++;
+                            streamWriter.WriteLine(line);
+                            lineIndex++;
                         }
                     }
                 }
-                if (flag)
+                if (changed)
                 {
                     System.IO.File.Copy(path, sourceFileName, true);
                 }
@@ -851,7 +833,7 @@ namespace MD100Manager
         private void button25_Click(object sender, EventArgs e)
         {
             int firstIndex = 0;
-            int num = 0;
+            int lastIndex = 0;
             // This is recorded before the existing DB rows are appended below, so it counts only
             // the rows loaded from the source CSV.
             Form1.SetPickingDataAddNum(this.dataGridView3.RowCount);
@@ -871,19 +853,16 @@ namespace MD100Manager
                         Microsoft.VisualBasic.FileIO.TextFieldParser textFieldParser = null;
                         try
                         {
-                            string text = "0";
-                            string text2 = "0";
-                            string str = "0";
-                            string str2 = "0";
-                            string text3 = string.Empty;
-                            string[] array = new string[0];
-                            string[] array2 = new string[0];
-                            text = this.comboBox1.Text + "SYS_DB.IDX";
-                            text2 = this.comboBox1.Text + "SYS_DB.DAT";
-                            string currentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                            string idxPath = "0";
+                            string datPath = "0";
+                            string tempIdxPath = "0";
+                            string tempDatPath = "0";
+                            idxPath = this.comboBox1.Text + "SYS_DB.IDX";
+                            datPath = this.comboBox1.Text + "SYS_DB.DAT";
+                            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
                             string tempPath = System.IO.Path.GetTempPath();
-                            str = tempPath + "SYS_DB.IDX";
-                            str2 = tempPath + "SYS_DB.DAT";
+                            tempIdxPath = tempPath + "SYS_DB.IDX";
+                            tempDatPath = tempPath + "SYS_DB.DAT";
                             // Stale temp copies are removed first. A missing source file is
                             // ignored, and without this step MS3_DB.exe could read a copy left
                             // from an earlier run.
@@ -892,14 +871,14 @@ namespace MD100Manager
                             System.IO.File.Delete(tempPath + "SYS_DB.DAT");
                             try
                             {
-                                System.IO.File.Copy(text, str, true);
-                                System.IO.File.Copy(text2, str2, true);
+                                System.IO.File.Copy(idxPath, tempIdxPath, true);
+                                System.IO.File.Copy(datPath, tempDatPath, true);
                             }
                             catch (System.IO.FileNotFoundException)
                             {
                             }
                             System.Diagnostics.Process process = new System.Diagnostics.Process();
-                            process.StartInfo.FileName = currentDirectory + "\\MS3_DB.exe";
+                            process.StartInfo.FileName = baseDirectory + "\\MS3_DB.exe";
                             process.StartInfo.Arguments = string.Concat(new string[]
                             {
                                 "\"",
@@ -933,15 +912,15 @@ namespace MD100Manager
                             // Fields keep their leading and trailing spaces. Unlike the split in
                             // exporttext, TextFieldParser honours quoted fields.
                             textFieldParser.TrimWhiteSpace = false;
-                            int num2 = 0;
+                            int lineCount = 0;
                             while (!textFieldParser.EndOfData)
                             {
-                                string[] array3 = textFieldParser.ReadFields();
-                                if (num2 > 0)
+                                string[] fields = textFieldParser.ReadFields();
+                                if (lineCount > 0)
                                 {
-                                    this.dataGridView3.Rows.Add(array3);
+                                    this.dataGridView3.Rows.Add(fields);
                                 }
-                                num2++;
+                                lineCount++;
                             }
                             textFieldParser.Close();
                             this.CSVCONVERTDB();
@@ -953,10 +932,10 @@ namespace MD100Manager
                             textFieldParser?.Close();
                             CustomMessageBox.Show(this, "既存照合DBの読み込みに失敗しました。\n\n" + ex.Message, "照合DB作成", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         }
-                        num = this.dataGridView3.RowCount - 1;
+                        lastIndex = this.dataGridView3.RowCount - 1;
                         // Removes the appended rows from the highest index down, so each RemoveAt
                         // leaves the lower indices unchanged and the grid is back to the CSV rows.
-                        for (int i = num; i >= firstIndex; i--)
+                        for (int i = lastIndex; i >= firstIndex; i--)
                         {
                             this.dataGridView3.Rows.RemoveAt(i);
                         }
@@ -973,21 +952,21 @@ namespace MD100Manager
                     int readingEncode = this.GetReadingEncode();
                     // 0 is Shift-JIS and 1 is UTF-8, the same convention used for readingEncode
                     // below.
-                    int num3 = this.rdbShiftJIS.Checked ? 0 : 1;
-                    string text4;
+                    int newEncode = this.rdbShiftJIS.Checked ? 0 : 1;
+                    string message;
                     // A DB whose encoding differs from the reading encoding is still created if
                     // confirmed, but the prompt warns that lookups will not work.
-                    if (readingEncode == num3)
+                    if (readingEncode == newEncode)
                     {
-                        text4 = "既存照合DBを削除し新規作成します。\n\nよろしいですか？";
+                        message = "既存照合DBを削除し新規作成します。\n\nよろしいですか？";
                     }
                     else
                     {
-                        string text5 = (readingEncode == 0) ? "Shift-JIS" : "UTF-8";
-                        string text6 = (num3 == 0) ? "Shift-JIS" : "UTF-8";
-                        text4 = $"既存照合DBを削除し新規作成します。\n新規作成する照合DBの文字エンコード「{text6}」は、読み取りの文字エンコード「{text5}」と異なるため、DB照合／参照を正常に行えません。\n\nよろしいですか？";
+                        string readingName = (readingEncode == 0) ? "Shift-JIS" : "UTF-8";
+                        string newName = (newEncode == 0) ? "Shift-JIS" : "UTF-8";
+                        message = $"既存照合DBを削除し新規作成します。\n新規作成する照合DBの文字エンコード「{newName}」は、読み取りの文字エンコード「{readingName}」と異なるため、DB照合／参照を正常に行えません。\n\nよろしいですか？";
                     }
-                    DialogResult dialogResult = CustomMessageBox.Show(this, text4, "照合DB作成", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    DialogResult dialogResult = CustomMessageBox.Show(this, message, "照合DB作成", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     if (dialogResult == DialogResult.Yes)
                     {
                         progressForm.Left = base.Left + (base.Width - progressForm.Width) / 2;
@@ -1011,7 +990,7 @@ namespace MD100Manager
                     }
                     else
                     {
-                        if (readingEncode == num3)
+                        if (readingEncode == newEncode)
                         {
                             CustomMessageBox.Show(this, "キャンセルしました。\n\n※新規作成でなく追加登録するときは「既存照合DBに追記する」にチェックを入れます。", "照合DB作成", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         }
