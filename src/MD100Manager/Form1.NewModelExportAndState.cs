@@ -21,10 +21,7 @@ namespace MD100Manager
         private int ExportCsv_APKVer3quick()
         {
             //出力場所の一時保存
-            string tempphace = comboBox1.Text;
-            //起動ディレクトリ
-            string csvfolder = Environment.CurrentDirectory;
-
+            string drivePath = comboBox1.Text;
             //Tempフォルダパス
             string csvOutTemp = Path.GetTempPath();
 
@@ -37,7 +34,6 @@ namespace MD100Manager
 
             //csv出力用カウンター
             string[] csvout1;
-            int csvout2 = 0;
             int counter1 = 0;
             int counter2 = 0;
             int counter3 = 0;
@@ -65,11 +61,11 @@ namespace MD100Manager
             }
 
             //削除予約データを読み込む
-            if (File.Exists(tempphace + "DELETE.TXT"))
+            if (File.Exists(drivePath + "DELETE.TXT"))
             {
                 // DELETE.TXT is read from a copy in the temp folder, which overwrites any earlier
                 // copy there.
-                File.Copy(tempphace + "DELETE.TXT", csvOutTemp + "DELETE.txt", true);
+                File.Copy(drivePath + "DELETE.TXT", csvOutTemp + "DELETE.txt", true);
                 string[] deletefile = File.ReadAllLines(csvOutTemp + "DELETE.txt");
 
                 if (!deletefile.Any())
@@ -189,7 +185,7 @@ namespace MD100Manager
                                     continue;
                                 }
                                 byte[] byteKey = new byte[us_Len];
-                                s.Read(byteKey, 0, (int)us_Len);
+                                s.Read(byteKey, 0, us_Len);
                                 // Each record keeps its own encoding flag, so one CSV may mix
                                 // UTF-8 and Shift_JIS rows. Rows read from a TXT-only export all
                                 // stay 0 and are written as Shift_JIS.
@@ -530,10 +526,10 @@ namespace MD100Manager
                         // is refused.
                         if ((rdbShiftJIS.Checked && i_Enc != 0) || (rdbUTF8.Checked && i_Enc != 1))
                         {
-                            string str1 = (i_Enc == 0) ? "Shift-JIS" : "UTF-8";
-                            string str2 = rdbShiftJIS.Checked ? "Shift-JIS" : "UTF-8";
+                            string dbEncodeName = (i_Enc == 0) ? "Shift-JIS" : "UTF-8";
+                            string csvEncodeName = rdbShiftJIS.Checked ? "Shift-JIS" : "UTF-8";
                             string strMsg = string.Format("既存照合DBの文字エンコードは「{0}」です\n" +
-                                "作成元ファイル（CSV）の文字エンコード「{1}」と異なるため追記できません", str1, str2);
+                                "作成元ファイル（CSV）の文字エンコード「{1}」と異なるため追記できません", dbEncodeName, csvEncodeName);
                             DialogResult iRet1 = CustomMessageBox.Show(this, strMsg,
                                 "オプション", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             // Unchecking raises this handler again, which re-enables the encoding
@@ -671,26 +667,26 @@ namespace MD100Manager
         private void SetConnectMD80xBCState(bool b_State)
         {
             b_MD80xBC_s = b_State;
-            string str1;
+            string firstModeName;
             if (!b_MD80xBC_s)
             {
                 // The first mode item and the group caption share this label, which differs by
                 // model.
-                str1 = "読み取りモード";
+                firstModeName = "読み取りモード";
             }
             else
             {
-                str1 = "コレクトモード";
+                firstModeName = "コレクトモード";
             }
 
             comboBox2.Items.Clear();
-            comboBox2.Items.Add(str1);
+            comboBox2.Items.Add(firstModeName);
             comboBox2.Items.Add("照合モード");
             // MD100Mode must be 0 or 1, the indexes of the two items just added, or -1 for no
             // selection. Any other value throws.
             comboBox2.SelectedIndex = Settings.Default.MD100Mode;
 
-            groupBox8.Text = str1;
+            groupBox8.Text = firstModeName;
         }
         private bool IsConnectMD80xBC()
         {

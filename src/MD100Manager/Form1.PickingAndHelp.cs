@@ -96,7 +96,7 @@ namespace MD100Manager
                                     {
                                         byte[] bytTmp = new byte[stMatch.sh_DataSize];
                                         fsCsv.Seek(stMatch.i_CsvPos, SeekOrigin.Begin);
-                                        fsCsv.Read(bytTmp, 0, (int)stMatch.sh_DataSize);
+                                        fsCsv.Read(bytTmp, 0, stMatch.sh_DataSize);
 
                                         String strTmp;
                                         if (is_utf8_flag == 1)
@@ -136,7 +136,7 @@ namespace MD100Manager
                                                 //データあり
                                                 byte[] bytTmp = new byte[stMatch.sh_DataSize];
                                                 fsCsv.Seek(stMatch.i_CsvPos, SeekOrigin.Begin);
-                                                fsCsv.Read(bytTmp, 0, (int)stMatch.sh_DataSize);
+                                                fsCsv.Read(bytTmp, 0, stMatch.sh_DataSize);
 
                                                 String strTmp;
                                                 if (is_utf8_flag == 1)

@@ -30,7 +30,6 @@ namespace MD100Manager
 
           
             //１行目　左側
-            GroupBox[] objGroupBox = new GroupBox[10];
 
             //設定用テキスト
             String setting=Properties.Settings.Default.Settingtxt1;
@@ -233,7 +232,7 @@ namespace MD100Manager
 
                     if (radioButton != null)
                     {
-                        if (setting[HARD_DISK].ToString() == radioButton.Text)
+                        if (setting[ADD_DB_REL_DATA_POS].ToString() == radioButton.Text)
                         {
                             radioButton.Checked = true;
 
@@ -1134,10 +1133,6 @@ namespace MD100Manager
 
                     string tmp_idx = "0";
                     string tmp_dat = "0";
-                    string exec_path = string.Empty;
-
-                    String[] valueBCCSV = new String[0];
-                    String[] valueBCIDX = new String[0];
 
                     idx = comboBox1.Text + "SYS_DB.IDX";
                     dat = comboBox1.Text + "SYS_DB.DAT";
@@ -1177,8 +1172,7 @@ namespace MD100Manager
 
                     //正常にコピーできた場合SYS_DBを解析
                     Process proc = new System.Diagnostics.Process();
-                    // The converter is looked up in the current working directory, not necessarily
-                    // this program's folder.
+                    // The converter is looked up in this program's folder.
                     proc.StartInfo.FileName = cpath + "\\MS3_DB.exe";
 
                     // The arguments are the output CSV path, then the input IDX path, each quoted

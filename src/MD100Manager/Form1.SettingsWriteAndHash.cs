@@ -17,13 +17,11 @@ namespace MD100Manager
         private void USBchange()
         {
 
-            int x = 0;
-            string y = "0";
-            long f;
-            int j = 0;
+            string driveName = "0";
+            long freeMB;
+            int connected = 0;
 
-            y = comboBox1.Text;
-            x = x + 1;
+            driveName = comboBox1.Text;
 
             //ラジオボタン選択を解除
             foreach (Control c in this.Group5.Controls)
@@ -45,7 +43,7 @@ namespace MD100Manager
 
             try
             {
-                System.IO.DriveInfo di = new System.IO.DriveInfo(y);
+                System.IO.DriveInfo di = new System.IO.DriveInfo(driveName);
                 if (di.IsReady)
                 {
                     // The drive counts as the scanner when MYSETUP.txt or TARGET.txt exists under
@@ -76,17 +74,17 @@ namespace MD100Manager
                         button34.Enabled = true;
 
                         //容量情報取得
-                        f = di.TotalFreeSpace / 1024 / 1024;
+                        freeMB = di.TotalFreeSpace / 1024 / 1024;
                         // Sizes are whole megabytes, truncated by integer division. label4 shows
                         // the used share rounded to a percent: 120 MB total with 30 MB free gives
                         // 75. The later lines read these label texts back.
                         label10.Text = (di.TotalSize / 1024 / 1024).ToString();
-                        label6.Text = f.ToString();
+                        label6.Text = freeMB.ToString();
                         label4.Text = System.Math.Round(((System.Convert.ToDouble(label10.Text)) - (System.Convert.ToDouble(label6.Text))) / System.Convert.ToDouble(label10.Text) * 100).ToString();
                         // The bar spans the total MB and shows the used MB.
                         progressBar1.Maximum = System.Convert.ToInt32(label10.Text);
                         progressBar1.Value = System.Convert.ToInt32(label10.Text) - System.Convert.ToInt32(label6.Text);
-                        j = 1;
+                        connected = 1;
 
                         //接続解除画像
                         pictureBox1.Image = Properties.Resources.USB接続_96x96;
@@ -129,9 +127,9 @@ namespace MD100Manager
                         }
                     }
                 }
-                // j is set only on the connected path. A drive that is not ready, or that fails
-                // the checks above, shows the error and resets the controls.
-                if (j == 0)
+                // connected is set only on the connected path. A drive that is not ready, or that
+                // fails the checks above, shows the error and resets the controls.
+                if (connected == 0)
                 {
                     CustomMessageBox.Show(this, "接続されたドライブではありません。", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     pictureBox1.Image = Properties.Resources.USB切断_G_96x96;
@@ -188,8 +186,8 @@ namespace MD100Manager
             {
                 // Any exception lands here and resets the form to disconnected without a message.
                 // This includes an invalid drive name passed to DriveInfo and a failure in the
-                // setup reads after j was set. The reset mirrors the j == 0 block above, so both
-                // must be kept in step.
+                // setup reads after connected was set. The reset mirrors the connected == 0 block
+                // above, so both must be kept in step.
                 pictureBox1.Image = Properties.Resources.USB切断_G_96x96;
                 pictureBox1.Cursor = Cursors.Hand;
 
@@ -515,7 +513,7 @@ namespace MD100Manager
         private void button17_Click(object sender, EventArgs e)
         {
             string gsData = "0";
-            int OFFBMself;
+            int idEncode;
 
             //カーソル選択
             foreach (Control c in this.group21.Controls)
@@ -584,17 +582,17 @@ namespace MD100Manager
             //自社番号の文字コード
             if (rdbRdShiftJIS.Checked)
             {
-                OFFBMself = 0;
+                idEncode = 0;
             }
             else
             {
-                OFFBMself = 1;
+                idEncode = 1;
             }
             // 0 means Shift_JIS, and 1 means any other choice.
-            gsData += Convert.ToString(OFFBMself);
+            gsData += Convert.ToString(idEncode);
             // The reading encoding is applied before the try, so it changes even if the files
             // cannot be written.
-            SetReadingEncode(OFFBMself);
+            SetReadingEncode(idEncode);
 
             try
             {
@@ -1054,10 +1052,10 @@ namespace MD100Manager
                 }
                 // The exponent only takes the values 0 to 3, so each byte adds at most 9 * 1000 =
                 // 9000 before the final modulo.
-                ui_RetVal = ui_RetVal + ((uint)(ui_Val * Math.Pow(10, (double)((ui_TargetDataByteSize - i - 1) % 4))));
+                ui_RetVal = ui_RetVal + ((uint)(ui_Val * Math.Pow(10, (ui_TargetDataByteSize - i - 1) % 4)));
             }
 
-            ui_RetVal %= 30000;
+            ui_RetVal %= MAX_MATCH_HASH_NUM;
 
             return ui_RetVal;
         }
@@ -1111,7 +1109,7 @@ namespace MD100Manager
         private int HashAdd(string str_Data, Encoding enc, int i_CsvPos)
         {
             uint ui_HashNo = GetHashVal(str_Data, enc);
-            if (ui_HashNo >= 30000)
+            if (ui_HashNo >= MAX_MATCH_HASH_NUM)
             {
                 return CRYPT_E_HASH_VALUE;
             }

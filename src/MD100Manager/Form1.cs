@@ -31,7 +31,7 @@ namespace MD100Manager
         private const uint UI_CHARENC_UTF8 = 1;
         private const int MAX_LEN_KEY = 1024;
         //MYSETUP 1行目のDB関連データ付加の位置
-        private const int HARD_DISK = 12;
+        private const int ADD_DB_REL_DATA_POS = 12;
 
         private static bool b_NowConnectState_s = false;
         private static bool b_MS3690_s = false;
@@ -204,13 +204,13 @@ namespace MD100Manager
                 driveDetector.DeviceRemoved += new DriveDetectorEventHandler(DriveRemoved);
 
                 //ホットキー検出
-                RegisterHotKey(this.Handle, 1, 1, (int)'Q');    // Altと同時にQキーが押されたときに登録したハンドラを呼び出す
+                RegisterHotKey(this.Handle, 1, 1, 'Q');    // Altと同時にQキーが押されたときに登録したハンドラを呼び出す
                 // RegisterHotKey modifier flags are Alt = 1, Ctrl = 2 and Shift = 4. So 3 means
                 // Alt+Ctrl and 7 means Alt+Ctrl+Shift. The return values are ignored, so a failed
                 // registration goes unreported.
-                RegisterHotKey(this.Handle, HK_ID_FORMAT_QUICK, 3, (int)'F'); // 257Alt + Ctrlと同時にFキー（クイック）が押されたとき              
-                RegisterHotKey(this.Handle, HK_ID_FORMAT_FULL, 7, (int)'F');  // 258Alt + Ctrl + Shiftと同時にFキー（フル）が押されたとき
-                RegisterHotKey(this.Handle, HK_ID_MAKE_BACKUPFILE, 7, (int)'B');   //514 Alt + Ctrl + Shiftと同時にBキー（バックアップ格納）が押されたとき
+                RegisterHotKey(this.Handle, HK_ID_FORMAT_QUICK, 3, 'F'); // 257Alt + Ctrlと同時にFキー（クイック）が押されたとき              
+                RegisterHotKey(this.Handle, HK_ID_FORMAT_FULL, 7, 'F');  // 258Alt + Ctrl + Shiftと同時にFキー（フル）が押されたとき
+                RegisterHotKey(this.Handle, HK_ID_MAKE_BACKUPFILE, 7, 'B');   //514 Alt + Ctrl + Shiftと同時にBキー（バックアップ格納）が押されたとき
 
                 //設定初期化
                 Properties.Settings.Default["MD100Ver"] = "0.0.0";
@@ -283,8 +283,6 @@ namespace MD100Manager
                 {
                     comboBox1.Text = Properties.Settings.Default.Drive;//ドライブ指定
                 }
-
-                string Check19H1 = Properties.Settings.Default.Settingtxt1;//拡張設定保持
 
                 textBox1.Text = Properties.Settings.Default.SaveFile;
 
@@ -501,9 +499,9 @@ namespace MD100Manager
             comboBox1.Items.Clear();
 
             //USBの検出処理
-            int fuhon = USBsyutoku();
+            int notFound = USBsyutoku();
 
-            if (fuhon == 1)
+            if (notFound == 1)
             {
                 //手動検出する
                 DialogResult ret = CustomMessageBox.Show(this, "接続されたドライブを見つけることができませんでした。\n\n" +
@@ -793,10 +791,10 @@ namespace MD100Manager
             //MD100のTARGET.TXTを認識する
             if (System.IO.File.Exists(e.Drive + @"TARGET.TXT"))
             {
-                string criverstr = e.Drive;
+                string driveName = e.Drive;
                 // e.Drive has a trailing backslash, as in "E:\", and becomes "E:". That matches
                 // the DeviceID form stored in comboBox1 and the comparison in DriveRemoved.
-                criverstr = criverstr.Replace(@"\", "");//\がついていると次の判定に支障があるため削除
+                driveName = driveName.Replace(@"\", "");//\がついていると次の判定に支障があるため削除
 
                 //接続済み判定
                 if (GetConnectState())
@@ -805,15 +803,15 @@ namespace MD100Manager
 
                     // A second device is ejected straight away so that only one device is
                     // connected at a time.
-                    RemoveDriveByLetter.RemoveDriveTools.RemoveDrive(criverstr);//接続したい場合処理を中断接続切る
+                    RemoveDriveByLetter.RemoveDriveTools.RemoveDrive(driveName);//接続したい場合処理を中断接続切る
                     Thread.Sleep(500);
                 }
                 else
                 {///接続処理までの動作
                     comboBox1.Text = "";
                     comboBox1.Items.Clear();
-                    comboBox1.Items.Add(criverstr);//ワークポイント
-                    comboBox1.Text = criverstr;
+                    comboBox1.Items.Add(driveName);//ワークポイント
+                    comboBox1.Text = driveName;
                     Properties.Settings.Default["Drive"] = comboBox1.Text;
                     Properties.Settings.Default.Save();
 
@@ -824,23 +822,20 @@ namespace MD100Manager
                         //格納されていても保存するように変更
                         this.Activate();//接続したとき画面保存を前の状態に戻すことで画面変化が目立たないように動作する（ただし最小化になると動作しない）
 
-                        string goukei = textBox1.Text;//表示テキストボックスの現在値を保存しておく
+                        string basePath = textBox1.Text;//表示テキストボックスの現在値を保存しておく
 
                         //output
-                        int len = goukei.Length;//テキストボックスの保存ファイル名から.csvを取りだし_[最大数字] 0001122.csv→0001122_うえで取った数字＋1.csv
+                        int len = basePath.Length;//テキストボックスの保存ファイル名から.csvを取りだし_[最大数字] 0001122.csv→0001122_うえで取った数字＋1.csv
 
                         // Drops the last four characters on the assumption that the path ends in
                         // ".csv". For example, "C:\Out\Data.csv" becomes "C:\Out\Data". A path
                         // shorter than four characters makes Substring throw.
-                        goukei = goukei.Substring(0, len - 4);
+                        basePath = basePath.Substring(0, len - 4);
 
                         //overlap
                         DateTime dtToday = DateTime.Today;
                         // The date text is "yyyyMMdd" whatever the current culture's format.
                         string today = dtToday.ToString("yyyyMMdd");
-                        today = today.Replace("/", "");
-                        today = today.Replace("0:00:00", "");
-                        today = today.Replace(" ", "");
 
                         //汎用連番数字
                         int i = 0;
@@ -850,7 +845,7 @@ namespace MD100Manager
                         while (true)
                         {
                             //outプット005.csvが存在する場合
-                            if (System.IO.File.Exists(@goukei + today + "_" + i.ToString() + ".csv"))
+                            if (System.IO.File.Exists(basePath + today + "_" + i.ToString() + ".csv"))
                             {
                                 i++;//既存が存在するときには切り上げて繰り上げ指定し005から008まで存在しているケースでは9以上で出力される
                             }
@@ -859,7 +854,7 @@ namespace MD100Manager
                                 // The box is cleared first so that the new name replaces the old
                                 // text.
                                 textBox1.ResetText();//初期しないで元テキストボックスと比較を繰り返していると数字がどんどん増えて追加され作り過ぎてしまう
-                                textBox1.Text = @goukei + today + "_" + i.ToString() + ".csv";//存在しないとき値を代入
+                                textBox1.Text = basePath + today + "_" + i.ToString() + ".csv";//存在しないとき値を代入
                                 break;
                             }
                             //outプット005.csvが存在する場合
@@ -879,7 +874,7 @@ namespace MD100Manager
 
                         //自動保存作成したファイルのため初期値に戻す
                         textBox1.ResetText();
-                        textBox1.Text = @goukei + ".csv";
+                        textBox1.Text = basePath + ".csv";
                         Properties.Settings.Default["SaveFile"] = textBox1.Text;
                         Properties.Settings.Default.Save();
                     }

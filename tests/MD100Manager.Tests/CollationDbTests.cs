@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MD100Manager.Tests
 {
-    /// <summary>Jobs 9-11: the collation DB from a CSV, its view and export, and the picking data.</summary>
+    /// <summary>The collation DB from a CSV, its view and export, and the picking data.</summary>
     public class CollationDbTests
     {
         static readonly Encoding Sjis = Encoding.GetEncoding("Shift_JIS");

@@ -6,8 +6,8 @@ using Xunit;
 namespace MD100Manager.Tests
 {
     /// <summary>
-    /// Jobs 6–8: the three settings tabs write SETUP.TXT, SETUP2.TXT, SETUP3.TXT and their
-    /// companions onto the reader.
+    /// The three settings tabs write SETUP.TXT, SETUP2.TXT, SETUP3.TXT and their companions
+    /// onto the reader.
     /// </summary>
     public class SettingsWriteTests
     {
@@ -35,7 +35,7 @@ namespace MD100Manager.Tests
             return File.Exists(Reader.Drive + name) ? File.ReadAllText(Reader.Drive + name) : null;
         }
 
-        /// <summary>Puts another MYSETUP.txt on the mounted reader (fusefat does not truncate: delete first).</summary>
+        /// <summary>Puts another MYSETUP.txt on the mounted reader.</summary>
         static void WriteMySetup(params string[] lines)
         {
             File.Delete(Reader.Drive + "MYSETUP.txt");
